@@ -1,0 +1,65 @@
+using System;
+using UnityEngine;
+using DG.Tweening;
+using UnityEngine.UI;
+
+public class BandageDrag : MonoBehaviour {
+
+	SpriteMask maskDisplay;
+	float totalMoveX;													//纱布移动的距离
+
+	public event Action OnFinished;										//拖动到一定距离后回调
+	/// <summary>
+	/// Finish fires once the summed drag passes this value. With the default of -1 the test is
+	/// totalMoveX &gt; -1, which a rightward drag meets at once.
+	/// </summary>
+	public float targetMoveDistanceX = -1;								//拖动距离  负为左移 正为右移
+
+	private bool _isDown;
+	private Vector3 _touchPrevPos;
+
+	// Use this for initialization
+	void Start ()
+	{
+		maskDisplay = GetComponentInParent<SpriteMask>();
+	}
+
+	public void OnDown()
+	{
+		_isDown = true;
+		_touchPrevPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+	}
+
+	public void OnUp()
+	{
+		_isDown = false;
+	}
+
+	public void OnMove()
+	{
+		if (!_isDown)
+			return;
+
+		Vector3 _curTouchPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		Vector3 _touchDelta =  _curTouchPos - _touchPrevPos;
+
+		//纱布移动
+		transform.DOLocalMoveX(_touchDelta.x, Time.deltaTime).SetRelative();
+		_touchPrevPos = _curTouchPos;
+
+		//蒙版
+		Rect newMask = maskDisplay.maskSize;
+		// Mask width grows by the same delta as the bandage moves, keeping the reveal in step with
+		// it.
+		newMask.width += _touchDelta.x;
+		DOTween.To(() => maskDisplay.maskSize, (Rect sz) => maskDisplay.maskSize = sz, newMask, Time.deltaTime);
+
+		//回调
+		totalMoveX += _touchDelta.x;
+		// Fires on every move after the threshold is passed, not only once.
+		if (totalMoveX > targetMoveDistanceX && OnFinished != null)
+		{
+			OnFinished();
+		}
+	}
+}

@@ -1,0 +1,143 @@
+using DG.Tweening;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class StoryPageManager : GamePageManager
+{
+
+    [Space]
+    public Transform gameView;
+
+    public Image btnSkip;
+    public StoryUIController uiController;
+
+    public static StoryPageManager Instance;
+    public SummaryDisplayUI prevSmDisplay;
+
+    #region Base Init
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    /// <summary>
+    /// The skip button starts collapsed and is revealed by scaling it up.
+    /// </summary>
+    protected override void Init()
+    {
+        btnSkip.transform.localScale = Vector3.zero;
+    }
+
+    protected override void PreLoadComplete()
+    {
+        base.PreLoadComplete();
+    }
+
+    protected override void OnLoadingRemoved()
+    {
+        StartCoroutine(uiController.ShowUI(3f));
+        StartPrevSmDisplay();
+    }
+
+    /// <summary>
+    /// Both finishing and skipping the summary display lead to the map page.
+    /// </summary>
+    void StartPrevSmDisplay() {
+        prevSmDisplay.OnFinished += OnStoryEnd;
+        prevSmDisplay.OnSkiped += OnStoryEnd;
+        prevSmDisplay.gameObject.SetActive(true);
+        prevSmDisplay.Show();
+    }
+
+    void OnStoryEnd() {
+        Skip();
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+    }
+
+    #endregion
+
+    #region Skip Button
+
+    void ShowSkip()
+    {
+        btnSkip.gameObject.SetActive(true);
+        btnSkip.DOKill();
+        // Clicks are blocked until the pop-in tween completes, so a half-shown button cannot be
+        // pressed.
+        btnSkip.raycastTarget = false;
+        btnSkip.transform.localScale = Vector3.zero;
+        btnSkip.transform.DOScale(1, 0.5f).SetEase(Ease.OutBack).OnComplete(()=> {
+            btnSkip.raycastTarget = true;
+        });
+    }
+
+    void HideSkipAndText()
+    {
+        btnSkip.DOKill();
+        btnSkip.transform.localScale = Vector3.zero;
+        btnSkip.gameObject.SetActive(false);
+    }
+
+    public void OnClickSkip()
+    {
+        // Disabling raycasts blocks repeated clicks during the 0.6 s delay before Skip runs.
+        btnSkip.raycastTarget = false;
+        this.Invoke("Skip", 0.6f);
+
+    }
+
+    void Skip()
+    {
+        // Coroutines stop before loading so no dialogue step runs during the scene change.
+        StopAllCoroutines();
+        // The audio helper's object is destroyed so the story audio does not carry over into the
+        // map page.
+        Destroy(AudioHelper.Instance.gameObject);
+        Loading.Create("MapPage", 0f);
+    }
+
+    #endregion
+
+    void OnDisable()
+    {
+    }
+
+
+
+    protected IEnumerator LoadSpriteAndReplace(string url, RawImage sr, System.Action<Texture2D> callBack = null)
+    {
+        WWW www = new WWW(ResManager.streamingAssetPath + url);
+        yield return www;
+        // The existing texture is destroyed before checking the result, so on error the image is
+        // left without a texture.
+        if (www.isDone)
+        {
+            if (sr && sr.texture)
+            {
+                DestroyImmediate(sr.texture, false);
+            }
+            // An error string that is null or empty counts as success.
+            if (www.error == null || www.error.Length == 0)
+            {
+                Texture2D tex = www.textureNonReadable;
+                tex.wrapMode = TextureWrapMode.Clamp;
+                sr.texture = tex;
+                tex.name = url;
+                if (callBack != null)
+                    callBack(tex);
+            }
+            else
+            {
+                if (callBack != null)
+                    callBack(null);
+            }
+        }
+        www.Dispose();
+    }
+}
