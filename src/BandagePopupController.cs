@@ -415,7 +415,7 @@ public class BandagePopupController : BasePopUp
 
     public void ClearAll()
     {
-        var view = ConfirmPopUpController.CreateAlert();
+        var view = AlertPopUpController.Create();
         view.txtInfo.fontSize += 5;
         // Only a confirmed answer resets tint, pattern, drawing and stickers; declining leaves
         // everything as it was.

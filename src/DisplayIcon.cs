@@ -11,12 +11,12 @@ public class DisplayIcon : MonoBehaviour
 
     void OnBecameVisible()
     {
-        DebugConsole.Log("OnBecameVisible");
+        Debug.Log("OnBecameVisible");
     }
 
     void OnBecameInvisible()
     {
-        DebugConsole.Log("OnBecameInvisible");
+        Debug.Log("OnBecameInvisible");
     }
 
     // Update is called once per frame

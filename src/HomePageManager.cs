@@ -123,7 +123,7 @@ public class HomePageManager : GamePageManager
 
     public void OnClickReset()
     {
-        ConfirmPopUpController confirmPopup = ConfirmPopUpController.CreateAlert();
+        AlertPopUpController confirmPopup = AlertPopUpController.Create();
         confirmPopup.txtInfo.fontSize +=5 ;
         confirmPopup.Show("Reset all progress?", obj =>
         {
@@ -154,9 +154,9 @@ public class HomePageManager : GamePageManager
         // one quit dialog can exist.
         if (Loading.current == null && Input.GetKeyDown(KeyCode.Escape))
         {
-            if (ConfirmPopUpController.instance == null)
+            if (AlertPopUpController.instance == null)
             {
-                ConfirmPopUpController alertPopUp = ConfirmPopUpController.CreateAlert();
+                AlertPopUpController alertPopUp = AlertPopUpController.Create();
                 alertPopUp.Show("Are you sure you want to quit this game?", (result) =>
                 {
                     if (result) PluginManager.Instance.QuitGame();

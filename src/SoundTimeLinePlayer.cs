@@ -44,6 +44,7 @@ public class SoundTimeLinePlayer : MonoBehaviour
         public string path;
     }
 
+    public enum SoundDir { left, right }
     private static SoundTimeLinePlayer m_instance;
     List<TimeLineScheduler> _schedulers = new List<TimeLineScheduler>();
 

@@ -121,7 +121,7 @@ namespace Level2
             var data = _datas[0];
             _datas.RemoveAt(0);
             // _direction must stay the same length as _datas, since both are popped together.
-            var dir = _direction[0] == Direction.Left ? false : true;
+            var dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
 

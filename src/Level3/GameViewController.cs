@@ -209,7 +209,7 @@ namespace Level3{
             }
             isChoosed = true;
             scalpelTool.drager.BackPosition();
-            LevelPageManager.Instance.uiController.ShowSecondBar();
+            LevelPageManager.Instance.uiController.ShowSecondBar(0);
         }
         
         public void OnTool4Scissorlv3Hover(CollisionTriggerTool tool)

@@ -40,7 +40,7 @@ namespace Level3
             // would make _direction[0] throw.
             var tmp = new[]
             {
-                DD.LEFT, DD.RIGHT, DD.LEFT, DD.RIGHT, DD.LEFT, DD.RIGHT
+                SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right, SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right, SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right
             };
             _direction = tmp.ToList();
         }
@@ -56,7 +56,7 @@ namespace Level3
             _datas.RemoveAt(0);
             CheckRoleAnimation(data);
             // Right-side speakers pass true.
-            bool dir = _direction[0] == DD.LEFT ? false : true;
+            bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
             _direction.RemoveAt(0);
             var time = AudioHelper.Instance.PlaySoundEffectWithText(data.filePath, data.text, dir, () => { });
             yield return new WaitForSeconds(time + 0.5f);

@@ -92,8 +92,8 @@ namespace Level5 {
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];
             _datas.RemoveAt(0);
-            // dir is true for every direction except LEFT_TO_RIGHT.
-            bool dir = _direction[0] == BottomText.TextDirection.LEFT_TO_RIGHT ? false : true;
+            // dir is true for every direction except left.
+            bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
             foreach (var effect in data.soundEffects) {

@@ -1,0 +1,121 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The store popup for one purchase (shopType). Buying asks the app store; only a paid answer
+/// saves the purchase through UnlockManager, tells the game (GameManager.EVENT_UNLOCK_CONTENT /
+/// EVENT_UNLOCK_LEVEL) and closes. Instance is the open popup, null when none is open.
+/// </summary>
+public class IapPopUp : BasePopUp
+{
+    public enum IapShopType
+    {
+        Full_Decora,
+        Full_Level,
+        Full_Version,
+        No_Ads
+    }
+
+    public static IapPopUp Instance;
+
+    public IapShopType shopType;
+
+    /// <summary>
+    /// Set when the popup also offers a rewarded video; raised once the video was watched to its
+    /// end.
+    /// </summary>
+    public event Action OnVideoWatched;
+
+    /// <summary>
+    /// Opens the "IapPopUp" prefab, or a plain object with the popup when Resources holds none.
+    /// </summary>
+    public static IapPopUp ShowIap(IapShopType type)
+    {
+        IapPopUp popup = Show<IapPopUp>("IapPopUp");
+        if (popup == null)
+        {
+            popup = new GameObject("IapPopUp").AddComponent<IapPopUp>();
+        }
+        popup.shopType = type;
+        Instance = popup;
+        return popup;
+    }
+
+    public void OnClickBuy()
+    {
+        AppStore.Purchase(GetProductId(), paid =>
+        {
+            if (!paid)
+            {
+                return;
+            }
+            switch (shopType)
+            {
+                case IapShopType.Full_Decora:
+                    UnlockManager.instance.SaveUnlockAllContent();
+                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
+                    break;
+                case IapShopType.Full_Level:
+                    UnlockManager.instance.SaveUnlockAllLevel();
+                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
+                    break;
+                case IapShopType.Full_Version:
+                    UnlockManager.instance.SaveUnlockFullVersion();
+                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
+                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
+                    break;
+                case IapShopType.No_Ads:
+                    // UnlockManager keeps no call for this one; PluginManager reads the same key.
+                    PlayerPrefs.SetInt(UnlockManager.no_ads, 1);
+                    PlayerPrefs.Save();
+                    break;
+            }
+            Close();
+        });
+    }
+
+    /// <summary>
+    /// Asks for the rewarded video; only a video watched to its end counts.
+    /// </summary>
+    public void OnClickVideo()
+    {
+        AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
+        {
+            if (watched)
+            {
+                if (OnVideoWatched != null)
+                {
+                    OnVideoWatched();
+                }
+                Close();
+            }
+        });
+    }
+
+    /// <summary>
+    /// The store's product id, set at launch in UnlockManager.
+    /// </summary>
+    string GetProductId()
+    {
+        switch (shopType)
+        {
+            case IapShopType.Full_Decora:
+                return UnlockManager.all_content;
+            case IapShopType.Full_Level:
+                return UnlockManager.all_level;
+            case IapShopType.Full_Version:
+                return UnlockManager.full_version;
+            default:
+                return UnlockManager.no_ads;
+        }
+    }
+
+    protected override void OnClose()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+        base.OnClose();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections;
+
+/// <summary>
+/// Level4's toothpaste popup; it opens once Level4's view is loaded.
+/// </summary>
+public class MakeToothpastePopupController : BasePopUp
+{
+    protected override IEnumerator Start()
+    {
+        checkViewLoaded = Level4.LevelPageManager.Instance.gameViewController;
+        return base.Start();
+    }
+}

@@ -1,0 +1,24 @@
+using DG.Tweening;
+using UnityEngine;
+
+/// <summary>
+/// Appear effect for a UI button: show() pops it in from zero scale to the scale it was given.
+/// </summary>
+public class UIEffect : Effect
+{
+    private Transform _target;
+    private Vector3 _showScale;
+
+    private void Awake()
+    {
+        _target = effectTarget != null ? effectTarget : transform;
+        _showScale = _target.localScale;
+    }
+
+    public override void show()
+    {
+        _target.DOKill();
+        _target.localScale = Vector3.zero;
+        _target.DOScale(_showScale, 0.4f).SetEase(Ease.OutBack).OnComplete(showEnd);
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The engine stand-in is global state: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of every test: a fresh engine with its own PlayerPrefs file, and builders for the objects a
+/// scene or prefab would hold. UI objects sit under a "Canvas" scaled so one UI unit is one screen pixel.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".txt");
+    protected Transform canvas;
+
+    protected GameTest()
+    {
+        EngineHost.PrefsPath = prefsFile;
+        EngineHost.Reset();
+        UnityEngine.Random.InitState(7);
+        UnlockManager.currentLv = 1;
+        canvas = Ui("Canvas", null).transform;
+        canvas.localScale = Vector3.one / 76.8f;
+    }
+
+    public void Dispose()
+    {
+        EngineHost.Reset();
+        File.Delete(prefsFile);
+    }
+
+    /// <summary>An object under parent (local position zero) with the given components, added in order.</summary>
+    protected static GameObject Obj(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    /// <summary>A UI object (RectTransform) under parent.</summary>
+    protected static GameObject Ui(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    protected static T Add<T>(string name, Transform parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
+
+    /// <summary>A silent clip that Resources.Load finds under path.</summary>
+    protected static AudioClip Clip(string path, float seconds)
+    {
+        AudioClip clip = AudioClip.Create(path, (int)(seconds * 1000), 1, 1000, false);
+        EngineHost.RegisterResource(path, clip);
+        return clip;
+    }
+
+    protected static Vector2 Screen(Transform t) => Camera.main.WorldToScreenPoint(t.position);
+
+    /// <summary>Sets a private or public field the scene would have serialized.</summary>
+    protected static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    protected static bool Logged(string text) => EngineHost.Logs.Any(l => l.Contains(text));
+
+    protected static void NoExceptions() => Assert.DoesNotContain(EngineHost.Logs, l => l.StartsWith("Exception"));
+}
