@@ -1,6 +1,7 @@
 // The start: does the engine's part for the first scene. It builds the launch scene's object with
 // LaunchPageManager and its fields, steps the frame loop for the seconds given (5 by default), prints
-// the engine's log and each change of active scene, and exits. No other scene's objects are built.
+// the engine's log, each change of active scene and the volumes launching set, and exits. No other
+// scene's objects are built.
 using System;
 using System.Globalization;
 using System.IO;
@@ -23,6 +24,7 @@ static class Program
         };
         SceneManager.LoadScene("Launch");
         EngineHost.Run(seconds);
+        Console.WriteLine("Master volume: " + AudioListener.volume + ", music volume: " + AudioManager.Instance.bgMusicVolume);
         Console.WriteLine("Active scene: " + SceneManager.GetActiveScene().name);
     }
 
