@@ -56,8 +56,8 @@ public class FindBloodGame : MonoBehaviour
                 var t = bottom.GetChild(_findCount++).GetChild(0);
                 t.DOScale(Vector3.one, 0.5f);
 
-                // Stopped cells lose their Blood component, so none left means all are found.
-                if(bloodParent.GetComponentsInChildren<Blood>().Length == 0)
+                // The shrinks end one per find, so the count reaches the number of cells at the last one.
+                if(_findCount == bloodParent.childCount)
                 {
                     AudioManager.Instance.PlaySoundEffectWithCallBack("Vo/77", 1, 0, delegate
                     {

@@ -55,6 +55,7 @@ public  class Scheduler : MonoBehaviour {
 		if( !CheckScheduler( key, function ) ) {
 			Debug.Log( "Schedule: " + key + " is running! " );
 		}
+		Schedule( key, 0, function );
 	}
 
 	/**
@@ -64,7 +65,7 @@ public  class Scheduler : MonoBehaviour {
      * @param function
      */
 	public void Schedule( string key, float interval, System.Action function ) {
-
+		Schedule( key, interval, -1, function );
 	}
 
 	/**
@@ -75,20 +76,20 @@ public  class Scheduler : MonoBehaviour {
      * @param function
      */
 	public void Schedule( string key, float interval, int times, System.Action function ) {
-
+		_scheduleFunctionsDic[key] = new ScheduleTarget { key = key, interval = interval, times = times, function = function };
 	}
 	/**
      * 暂停计时器
      */
 	public void Pause() {
-
+		enabled = false;
 	}
 
 	/**
      * 重新开始计时器
      */
 	public void Resume() {
-
+		enabled = true;
 	}
 
 	//init
@@ -97,7 +98,17 @@ public  class Scheduler : MonoBehaviour {
 	}
 
 	void Update() {
-
+		foreach( var target in new List<ScheduleTarget>( _scheduleFunctionsDic.Values ) ) {
+			target.elapsed += Time.deltaTime;
+			if( target.elapsed < target.interval || !_scheduleFunctionsDic.ContainsValue( target ) ) {
+				continue;
+			}
+			target.elapsed -= target.interval;
+			if( target.times > 0 && --target.times == 0 ) {
+				_scheduleFunctionsDic.Remove( target.key );
+			}
+			target.function();
+		}
 	}
 
 
@@ -110,6 +121,8 @@ public  class Scheduler : MonoBehaviour {
 		public float interval = 0.001f;
 		//剩余次数
 		public int times = -1;
+		//已累计的时间
+		public float elapsed;
 
 		public Action function;
 	}

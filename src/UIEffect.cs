@@ -2,7 +2,8 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// Appear effect for a UI button: show() pops it in from zero scale to the scale it was given.
+/// Appear effect for a UI button: show() pops it in from zero scale to the scale it was given,
+/// disAppear() shrinks it back to zero.
 /// </summary>
 public class UIEffect : Effect
 {
@@ -20,5 +21,11 @@ public class UIEffect : Effect
         _target.DOKill();
         _target.localScale = Vector3.zero;
         _target.DOScale(_showScale, 0.4f).SetEase(Ease.OutBack).OnComplete(showEnd);
+    }
+
+    public override void disAppear()
+    {
+        _target.DOKill();
+        _target.DOScale(Vector3.zero, 0.3f).SetEase(Ease.InBack).OnComplete(disAppearEnd);
     }
 }

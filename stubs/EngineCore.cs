@@ -410,7 +410,8 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.routine == routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
+        /// <summary>As in Unity, pending Invoke calls are not coroutines and go on (CancelInvoke stops them).</summary>
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => c.methodName == null || !c.methodName.StartsWith("\0invoke:"));
 
         public void Invoke(string methodName, float time) => Coroutines.Start(this, InvokeLater(methodName, time), "\0invoke:" + methodName);
         public void CancelInvoke() => Coroutines.Stop(this, c => c.methodName != null && c.methodName.StartsWith("\0invoke:"));

@@ -99,9 +99,9 @@ namespace UnityEngine.UI
             set
             {
                 if (!value && groupValue != null && !groupValue.allowSwitchOff && !groupValue.toggles.Any(t => t != this && t.isOnValue)) value = true;
-                if (value && groupValue != null) foreach (Toggle t in groupValue.toggles.ToArray()) if (t != this) t.isOn = false;
                 if (isOnValue == value) return;
                 isOnValue = value;
+                if (value && groupValue != null) foreach (Toggle t in groupValue.toggles.ToArray()) if (t != this) t.isOn = false;
                 if (graphic != null) graphic.gameObject.SetActive(value);
                 onValueChanged.Invoke(value);
             }

@@ -504,10 +504,11 @@ namespace Level1
         IEnumerator StartFinishStory()
         {
             LevelPageManager.Instance.uiController.HidePlate();
-            // This pause gives the hidden plate time to finish closing before the game-done flow
+            // This pause gives the hidden plate time to finish closing before the finish story
             // starts.
             yield return new WaitForSeconds(0.7f);
-            OnGameDone();
+            finishStory.OnStoryEnd += OnGameDone;
+            finishStory.StartStory();
         }
 
         protected override void OnGameDone()

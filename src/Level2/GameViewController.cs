@@ -407,9 +407,10 @@ namespace Level2
         IEnumerator StartFinishStory()
         {
             LevelPageManager.Instance.uiController.HidePlate();
-            // 0.7s gives the tool plate time to hide before the game-done flow starts.
+            // 0.7s gives the tool plate time to hide before the finish story starts.
             yield return new WaitForSeconds(0.7f);
-            OnGameDone();
+            finishStory.OnStoryEnd += OnGameDone;
+            finishStory.StartStory();
         }
 
         protected override void OnGameDone()

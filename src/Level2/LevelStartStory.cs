@@ -130,11 +130,11 @@ namespace Level2
         /// </summary>
         protected override IEnumerator StartDialogue()
         {
-            // SkipAll does not stop this coroutine, so an empty list still reaches _datas[0]
-            // below.
+            // With no lines left, SkipAll ends the story.
             if (_datas.Count == 0)
             {
                 SkipAll();
+                yield break;
             }
 
             yield return new WaitForSeconds(0.3f);

@@ -385,9 +385,17 @@ namespace Level3{
             tool.drager.BackPosition();
             mainArmature.PlayAnimation("17standby_with_bandage",()=>SetToolDone(tool.gameObject), 0.5f);
         }
+        /// <summary>
+        /// Sent by KillToothBugPopupController when the bug is killed.
+        /// </summary>
+        public void OnKillToothBugDone()
+        {
+            ToolFinished(container, LevelPageManager.Instance);
+        }
+
         protected override void OnAllToolsDone()
         {
-            // The plate is hidden and 0.7 s pass before OnGameDone.
+            // The plate is hidden and 0.7 s pass before the finish story.
             StartCoroutine(StartFinishStory());
         }
 
@@ -395,7 +403,8 @@ namespace Level3{
         {
             LevelPageManager.Instance.uiController.HidePlate();
             yield return new WaitForSeconds(0.7f);
-            OnGameDone();
+            finishStory.OnStoryEnd += OnGameDone;
+            finishStory.StartStory();
         }
 
         protected override void OnGameDone()

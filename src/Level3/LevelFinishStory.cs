@@ -46,11 +46,16 @@ namespace Level3
         }
 
         /// <summary>
-        /// Plays one dialogue line only: it removes the first line and direction, waits the clip
-        /// length plus 0.5 s and ends.
+        /// Plays the next dialogue line: it removes the first line and direction and offers the
+        /// next line when the voice ends; with no lines left the story ends.
         /// </summary>
         protected override IEnumerator StartDialogue()
         {
+            if (_datas.Count == 0)
+            {
+                SkipAll();
+                yield break;
+            }
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];
             _datas.RemoveAt(0);
@@ -58,7 +63,7 @@ namespace Level3
             // Right-side speakers pass true.
             bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
             _direction.RemoveAt(0);
-            var time = AudioHelper.Instance.PlaySoundEffectWithText(data.filePath, data.text, dir, () => { });
+            var time = AudioHelper.Instance.PlaySoundEffectWithText(data.filePath, data.text, dir, () => { bottomText.ShowNext(); });
             yield return new WaitForSeconds(time + 0.5f);
         }
 

@@ -112,10 +112,9 @@ namespace Level3
             if (_datas.Count == 0)
             {
                 SkipAll();
+                yield break;
             }
 
-            // After SkipAll the method still continues, so with an empty list _datas[0] throws
-            // here.
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];
             _datas.RemoveAt(0);

@@ -85,9 +85,10 @@ namespace Level5 {
             StartCoroutine(StartDialogue());
         }
         protected override IEnumerator StartDialogue() {
-            // SkipAll does not stop this coroutine; with an empty queue, _datas[0] below throws.
+            // With an empty queue, SkipAll ends the story.
             if (_datas.Count == 0) {
                 SkipAll();
+                yield break;
             }
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];

@@ -121,9 +121,8 @@ namespace StoryPage1
             if (_datas.Count == 0)
             {
                 SkipAll();
+                yield break;
             }
-            // Even when SkipAll runs on an empty list, execution continues here and _datas[0] is
-            // then read.
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];
             _datas.RemoveAt(0);
