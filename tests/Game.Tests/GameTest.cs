@@ -23,7 +23,12 @@ public abstract class GameTest : IDisposable
         EngineHost.PrefsPath = prefsFile;
         EngineHost.Reset();
         UnityEngine.Random.InitState(7);
+        // Statics a launch in another test may have changed: the level and the store product ids.
         UnlockManager.currentLv = 1;
+        UnlockManager.full_version = "full_version";
+        UnlockManager.all_content = "all_content";
+        UnlockManager.all_level = "all_level";
+        UnlockManager.no_ads = "no_ads";
         canvas = Ui("Canvas", null).transform;
         canvas.localScale = Vector3.one / 76.8f;
     }
