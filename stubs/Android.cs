@@ -1,12 +1,11 @@
 // Stands in for Unity's bridge to Android Java classes (AndroidJavaObject, AndroidJavaClass). No Java runs:
-// static fields are kept per class name (SetStatic writes, GetStatic reads, default when never set); calls
-// do nothing and return default.
+// static fields are kept per class name (SetStatic writes, GetStatic reads, default when never set).
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         static readonly Dictionary<string, Dictionary<string, object>> statics = new Dictionary<string, Dictionary<string, object>>();
 
@@ -22,13 +21,6 @@ namespace UnityEngine
             if (!statics.TryGetValue(className, out var fields)) statics[className] = fields = new Dictionary<string, object>();
             fields[fieldName] = value;
         }
-
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) => default;
-
-        public void Dispose() { }
 
         /// <summary>Forgets every static field (the engine's reset).</summary>
         internal static void ResetAll() => statics.Clear();

@@ -18,9 +18,6 @@ public static class AppStore
         onResult?.Invoke(AnswerPaid);
     }
 
-    /// <summary>Calls onRestored before returning, with no products.</summary>
-    public static void RestorePurchases(Action<string[]> onRestored) => onRestored?.Invoke(new string[0]);
-
     public static void Reset()
     {
         AnswerPaid = false;

@@ -149,12 +149,6 @@ namespace DG.Tweening
 
     public static class DOTween
     {
-        public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration) =>
-            Tweener.Make(null, duration, getter, setter, endValue, Mathf.LerpUnclamped, (a, b) => a + b);
-
-        public static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration) =>
-            Tweener.Make(null, duration, getter, setter, endValue, Vector3.LerpUnclamped, (a, b) => a + b);
-
         public static Tweener To(Func<Color> getter, Action<Color> setter, Color endValue, float duration) =>
             Tweener.Make(null, duration, getter, setter, endValue, Color.LerpUnclamped, (a, b) => a + b);
 

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int sortingOrder;
         Material materialValue;
         public Material material { get => materialValue ??= new Material(); set => materialValue = value; }
-        public Material sharedMaterial { get => material; set => material = value; }
     }
 
     public class SpriteRenderer : Renderer
@@ -25,22 +24,11 @@ namespace UnityEngine
         public Sprite sprite;
         public Color color = Color.white;
         public bool flipX, flipY;
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = sprite == null ? Vector2.zero : sprite.rect.size / sprite.pixelsPerUnit;
-                Vector3 s = transform.lossyScale;
-                return new Bounds(transform.position, new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), 0));
-            }
-        }
     }
 
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
-        public bool useWorldSpace = true;
-        public float startWidth = 1f, endWidth = 1f;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public Vector3 GetPosition(int index) => points[index];
         public void SetPosition(int index, Vector3 position) => points[index] = position;
@@ -50,14 +38,11 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+            new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
     }
 
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
     {
@@ -71,9 +56,7 @@ namespace UnityEngine
     {
         Color32[] pixels;
         public Texture2D(int width, int height) { Resize(width, height); }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
-        public Color GetPixel(int x, int y) => x < 0 || y < 0 || x >= width || y >= height ? Color.clear : (Color)pixels[y * width + x];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
@@ -92,20 +75,8 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public Material() { }
-        public Material(Material source)
-        {
-            name = source.name;
-            foreach (var p in source.floats) floats[p.Key] = p.Value;
-            foreach (var p in source.colors) colors[p.Key] = p.Value;
-        }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetColor(string name, Color value) => colors[name] = value;
-        public Color GetColor(string name) => colors.TryGetValue(name, out Color v) ? v : Color.white;
-        public bool HasProperty(string name) => floats.ContainsKey(name) || colors.ContainsKey(name);
     }
 
     public class TextAsset : Object
@@ -122,30 +93,20 @@ namespace UnityEngine
         public void Stop() => isPlaying = false;
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string state;
-        public bool IsName(string name) => state == name;
-    }
-
     /// <summary>Plays nothing; it records the state it was asked to play.</summary>
     public class Animator : Behaviour
     {
         string state;
         public void Play(string stateName) => state = stateName;
         public void CrossFade(string stateName, float normalizedTransitionDuration) => state = stateName;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state };
     }
 
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
-        public int channels { get; private set; }
         /// <summary>A silent clip of the given length.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = lengthSamples / (float)frequency };
+            new AudioClip { name = name, length = lengthSamples / (float)frequency };
     }
 
     public static class AudioListener
@@ -157,22 +118,14 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake;
+        public float volume = 1f;
+        public bool loop;
         float startedAt = float.NaN, endsAt = float.NaN;
 
         public bool isPlaying => !float.IsNaN(startedAt) && clip != null && Time.time >= startedAt && (loop || Time.time < endsAt) && gameObject.activeInHierarchy;
-        public float time => isPlaying ? (Time.time - startedAt) % Math.Max(clip.length, 1e-6f) : 0f;
         public void Play() => PlayDelayed(0f);
         public void PlayDelayed(float delay) { startedAt = Time.time + delay; endsAt = startedAt + (clip != null ? clip.length : 0f); }
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
-        {
-            if (oneShot == null) return;
-            if (!isPlaying) { clip = clip ?? oneShot; startedAt = Time.time; }
-            endsAt = Math.Max(float.IsNaN(endsAt) ? 0 : endsAt, Time.time + oneShot.length);
-        }
         public void Stop() { startedAt = endsAt = float.NaN; }
-        public void Pause() => Stop();
     }
 
     public static class Resources
@@ -219,7 +172,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") =>
             values.TryGetValue(key, out string v) && v[0] == 's' ? v.Substring(1) : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
         public static void DeleteAll() { values.Clear(); Save(); }
     }
 
@@ -231,7 +183,6 @@ namespace UnityEngine
         public static RuntimePlatform platform => EngineHost.Platform;
         public static bool isPlaying => true;
         public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
-        public static string persistentDataPath => Path.GetTempPath();
         /// <summary>Recorded in EngineHost.OpenedUrls; nothing is opened.</summary>
         public static void OpenURL(string url) { EngineHost.OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
         /// <summary>Recorded in EngineHost.QuitRequested; the process goes on.</summary>

@@ -18,7 +18,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b)
@@ -57,16 +56,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = (T)Cloner.Clone(original, null);
-            GameObject go = clone is Component c ? c.gameObject : clone as GameObject;
-            go.transform.position = position;
-            go.transform.rotation = rotation;
-            return clone;
-        }
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null);
 
         public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object =>
             FindObjectsOfType<T>(includeInactive).FirstOrDefault();
@@ -83,15 +72,12 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
         internal bool isAsset;
         internal bool dontDestroyOnLoad;
-        internal string sceneName;
 
         public int layer;
         public string tag = "Untagged";
@@ -109,7 +95,7 @@ namespace UnityEngine
             Transform tr = rect ? new RectTransform() : new Transform();
             tr.go = this;
             components.Add(tr);
-            if (!asset) { sceneName = SceneManager.activeName; EngineLoop.roots.Add(this); }
+            if (!asset) EngineLoop.roots.Add(this);
         }
 
         public Transform transform => (Transform)components[0];
@@ -124,7 +110,6 @@ namespace UnityEngine
                 return p == null ? !isAsset : p.gameObject.activeInHierarchy;
             }
         }
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -168,7 +153,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -195,10 +179,7 @@ namespace UnityEngine
             return default;
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName, object value = null)
         {
             bool received = false;
             if (activeInHierarchy)
@@ -211,7 +192,7 @@ namespace UnityEngine
                     Messages.Call(mb, m, m.GetParameters().Length == 0 ? null : new[] { value });
                 }
             }
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
@@ -253,17 +234,12 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
+        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
 
         internal void DestroyNow()
         {
@@ -290,11 +266,6 @@ namespace UnityEngine
             get => parentValue == null ? localRotation : parentValue.rotation * localRotation;
             set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
-        public Vector3 eulerAngles
-        {
-            get => parentValue == null ? localEulerValue : rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
         public Vector3 lossyScale => parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue);
         public Vector3 position
         {
@@ -308,8 +279,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
@@ -336,12 +305,6 @@ namespace UnityEngine
         public void SetAsLastSibling() { if (parentValue != null) { parentValue.children.Remove(this); parentValue.children.Add(this); } }
         public void SetAsFirstSibling() { if (parentValue != null) { parentValue.children.Remove(this); parentValue.children.Insert(0, this); } }
         public int GetSiblingIndex() => parentValue == null ? EngineLoop.roots.IndexOf(go) : parentValue.children.IndexOf(this);
-        public void SetSiblingIndex(int i)
-        {
-            if (parentValue == null) return;
-            parentValue.children.Remove(this);
-            parentValue.children.Insert(Math.Max(0, Math.Min(i, parentValue.children.Count)), this);
-        }
         public Transform Find(string path)
         {
             Transform t = this;
@@ -352,8 +315,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-        public void Translate(Vector3 v) => position += v;
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
@@ -416,7 +377,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Coroutines.Start(this, InvokeLater(methodName, time), "\0invoke:" + methodName);
         public void CancelInvoke() => Coroutines.Stop(this, c => c.methodName != null && c.methodName.StartsWith("\0invoke:"));
         public void CancelInvoke(string methodName) => Coroutines.Stop(this, c => c.methodName == "\0invoke:" + methodName);
-        public bool IsInvoking(string methodName) => Coroutines.running.Any(c => c.owner == this && !c.done && c.methodName == "\0invoke:" + methodName);
         IEnumerator InvokeLater(string methodName, float time)
         {
             yield return new WaitForSeconds(time);
@@ -424,7 +384,6 @@ namespace UnityEngine
             if (m == null) Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called.");
             else if (enabledValue) Messages.Call(this, m, null);
         }
-        public static void print(object message) => Debug.Log(message);
     }
 
     /// <summary>Finds and calls message methods (Awake, Update, ...) by name, as Unity does.</summary>
@@ -583,7 +542,6 @@ namespace UnityEngine
             foreach (var pair in map.ToArray())
                 if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
             clone.name = src.name + "(Clone)";
-            clone.sceneName = SceneManager.activeName;
             if (parent != null) { clone.transform.parentValue = parent; parent.children.Add(clone.transform); }
             else EngineLoop.roots.Add(clone);
             if (clone.activeInHierarchy) EngineLoop.ActivationChanged(clone, true);

@@ -91,9 +91,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = dt;
-            Time.unscaledTime += dt;
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             Time.time += Time.deltaTime;
             SceneManager.ProcessPending();
             Input.BeginFrame();
@@ -134,13 +132,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedDeltaTime { get => deltaTime; set { } }
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        internal static void Reset() { time = deltaTime = unscaledDeltaTime = unscaledTime = 0; timeScale = 1; frameCount = 0; }
+        internal static void Reset() { time = deltaTime = 0; frameCount = 0; }
     }
 
     public static class Debug
@@ -148,7 +141,6 @@ namespace UnityEngine
         public static void Log(object message) => EngineHost.Write("Log", message);
         public static void LogWarning(object message) => EngineHost.Write("Warning", message);
         public static void LogError(object message) => EngineHost.Write("Error", message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogException(Exception e) => EngineHost.Write("Exception", e);
     }
 
@@ -166,9 +158,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => b == 0 && buttonDown;
         public static bool GetMouseButtonUp(int b) => b == 0 && buttonUp;
         public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && keyDown == key;
-        public static bool GetKey(KeyCode key) => GetKeyDown(key);
         public static bool multiTouchEnabled { get; set; } = true;
-        public static int touchCount => 0;
 
         /// <summary>One queued pointer or key change is taken per frame.</summary>
         internal static void BeginFrame()
@@ -191,7 +181,6 @@ namespace UnityEngine
     {
         static Camera mainCamera;
         public float orthographicSize = 5f;
-        public bool orthographic = true;
 
         public static Camera main
         {
@@ -228,8 +217,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded => true;
-        public bool IsValid() => !string.IsNullOrEmpty(name);
     }
 
     public static class SceneManager
@@ -311,7 +298,6 @@ namespace UnityEngine
             if (release) PointerUp();
             Step(frames + (release ? 2 : 1));
         }
-        public static Vector2 WorldToScreen(Vector3 world) => Camera.main.WorldToScreenPoint(world);
 
         public static void RegisterResource(string path, Object asset) => Resources.assets[path] = asset;
         /// <summary>A prefab: an asset object that never wakes and is not in the scene; parent children under it before adding their components.</summary>

@@ -14,7 +14,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(i => i >= 0).Aggregate(0, (m, i) => m | 1 << i);
     }
 
     public class PhysicsMaterial2D : Object { }
@@ -30,14 +29,12 @@ namespace UnityEngine
         Vector2 v;
         internal Vector2 force;
         public Vector2 velocity { get => v; set => v = value; }
-        public Vector2 linearVelocity { get => v; set => v = value; }
         public bool isKinematic { get => bodyType != RigidbodyType2D.Dynamic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
         public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
         {
             if (mode == ForceMode2D.Impulse) v += f / mass; else force += f;
         }
-        public void MovePosition(Vector2 p) => position = p;
     }
 
     public class Joint2D : Behaviour
@@ -63,7 +60,6 @@ namespace UnityEngine
         internal Vector2 Scale { get { Vector3 s = transform.lossyScale; return new Vector2(Math.Abs(s.x), Math.Abs(s.y)); } }
         internal virtual Rect Box => new Rect(Center, Vector2.zero);
         public virtual bool OverlapPoint(Vector2 p) => false;
-        public Bounds bounds { get { Rect r = Box; return new Bounds(r.center, r.size); } }
         internal bool Live => isActiveAndEnabled;
     }
 
@@ -94,22 +90,6 @@ namespace UnityEngine
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => OverlapPointAll(point, layerMask).FirstOrDefault();
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) =>
             Colliders(layerMask).Where(c => c.OverlapPoint(point)).OrderBy(c => c.transform.position.z).ToArray();
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var probe = new CircleProbe(point, radius);
-            return Colliders(layerMask).Where(c => Overlap(probe, c)).ToArray();
-        }
-
-        sealed class CircleProbe
-        {
-            internal Vector2 c; internal float r;
-            internal CircleProbe(Vector2 c, float r) { this.c = c; this.r = r; }
-        }
-        static bool Overlap(CircleProbe p, Collider2D b)
-        {
-            if (b is CircleCollider2D cb) { float r = p.r + cb.WorldRadius; return (p.c - cb.Center).sqrMagnitude <= r * r; }
-            return CircleBox(p.c, p.r, b.Box);
-        }
         static bool CircleBox(Vector2 c, float r, Rect box)
         {
             float x = Mathf.Clamp(c.x, box.xMin, box.xMax), y = Mathf.Clamp(c.y, box.yMin, box.yMax);

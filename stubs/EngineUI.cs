@@ -50,8 +50,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
-        public bool preserveAspect;
         public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
     }
 
@@ -69,7 +67,6 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
     }
 
     public class Button : Selectable, EventSystems.IPointerClickHandler
@@ -117,14 +114,6 @@ namespace UnityEngine.UI
 
     public class LayoutGroup : MonoBehaviour { }
     public class HorizontalLayoutGroup : LayoutGroup { }
-
-    public class Canvas : Behaviour { }
-
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true;
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -136,30 +125,12 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 
-    public struct RaycastResult
+    public class PointerEventData
     {
-        public GameObject gameObject;
-        public Vector3 worldPosition;
-    }
-
-    public class BaseEventData
-    {
-        public bool used { get; private set; }
-        public void Use() => used = true;
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
         public Vector2 position, pressPosition, delta;
-        public InputButton button;
-        public GameObject pointerEnter, pointerPress, pointerDrag;
-        public RaycastResult pointerCurrentRaycast, pointerPressRaycast;
+        public GameObject pointerPress, pointerDrag;
         public bool dragging, eligibleForClick;
-        public int clickCount;
         public PointerEventData(EventSystem eventSystem) { }
     }
 
@@ -184,8 +155,6 @@ namespace UnityEngine.EventSystems
                 if (!go.activeInHierarchy) continue;
                 Graphic g = go.GetComponent<Graphic>();
                 if (g == null || !g.enabled || !g.raycastTarget || !((RectTransform)go.transform).WorldRect().Contains(world)) continue;
-                CanvasGroup cg = go.GetComponentInParent<CanvasGroup>();
-                if (cg != null && !cg.blocksRaycasts) continue;
                 top = go;
             }
             if (top != null) return top;
@@ -212,8 +181,6 @@ namespace UnityEngine.EventSystems
             if (Input.buttonDown)
             {
                 data = new PointerEventData(current) { position = pos, pressPosition = pos, eligibleForClick = true };
-                data.pointerCurrentRaycast = data.pointerPressRaycast = new RaycastResult { gameObject = hit, worldPosition = Camera.main.ScreenToWorldPoint(pos) };
-                data.pointerEnter = hit;
                 foreach (var h in Handlers<IPointerDownHandler>(hit)) h.OnPointerDown(data);
                 data.pointerPress = HandlerObject<IPointerDownHandler>(hit) ?? HandlerObject<IPointerClickHandler>(hit);
                 data.pointerDrag = HandlerObject<IDragHandler>(hit);
@@ -222,7 +189,6 @@ namespace UnityEngine.EventSystems
             if (data == null) return;
             data.delta = pos - data.position;
             data.position = pos;
-            data.pointerCurrentRaycast = new RaycastResult { gameObject = hit, worldPosition = Camera.main.ScreenToWorldPoint(pos) };
             if (data.pointerDrag != null && (data.dragging || (pos - data.pressPosition).magnitude >= 5f) && data.delta != Vector2.zero)
             {
                 if (!data.dragging)

@@ -29,9 +29,7 @@ namespace Spine
 
     public class TrackEntry
     {
-        public int TrackIndex;
         public Animation Animation;
-        public bool Loop;
     }
 
     public class AnimationState
@@ -46,11 +44,8 @@ namespace Spine
         {
             Animation a = data.FindAnimation(animationName);
             if (a == null) throw new ArgumentException("Animation not found: " + animationName, nameof(animationName));
-            return tracks[trackIndex] = new TrackEntry { TrackIndex = trackIndex, Animation = a, Loop = loop };
+            return tracks[trackIndex] = new TrackEntry { Animation = a };
         }
-
-        /// <summary>The track's entry, or null when nothing is set on it.</summary>
-        public TrackEntry GetCurrent(int trackIndex) => tracks.TryGetValue(trackIndex, out TrackEntry e) ? e : null;
 
         public void ClearTracks() => tracks.Clear();
     }
