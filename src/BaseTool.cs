@@ -64,21 +64,11 @@ public class BaseTool : MonoBehaviour, IPointerDownHandler
         {
             return;
         }
-        if (lockType == LockType.Video)
+        IapPopUp.OfferUnlock(lockType == LockType.Video, iapShopType, () =>
         {
-            AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
-            {
-                if (watched)
-                {
-                    UnlockManager.instance.SaveToolUnlock(this);
-                    Unlock();
-                }
-            });
-        }
-        else
-        {
-            IapPopUp.ShowIap(iapShopType);
-        }
+            UnlockManager.instance.SaveToolUnlock(this);
+            Unlock();
+        });
     }
 
     /// <summary>

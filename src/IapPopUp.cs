@@ -41,6 +41,28 @@ public class IapPopUp : BasePopUp
         return popup;
     }
 
+    /// <summary>
+    /// What a locked icon, sprite or tool offers: a rewarded video, whose onWatched runs only once it
+    /// is watched to its end, or this popup for the shop type.
+    /// </summary>
+    public static void OfferUnlock(bool video, IapShopType type, Action onWatched)
+    {
+        if (video)
+        {
+            AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
+            {
+                if (watched)
+                {
+                    onWatched();
+                }
+            });
+        }
+        else
+        {
+            ShowIap(type);
+        }
+    }
+
     public void OnClickBuy()
     {
         AppStore.Purchase(GetProductId(), paid =>

@@ -36,20 +36,7 @@ public class SpriteTouchLock : MonoBehaviour
 
     public void OfferUnlock()
     {
-        if (lockType == LockType.Video)
-        {
-            AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
-            {
-                if (watched)
-                {
-                    Unlock(true);
-                }
-            });
-        }
-        else
-        {
-            IapPopUp.ShowIap(iapShopType);
-        }
+        IapPopUp.OfferUnlock(lockType == LockType.Video, iapShopType, () => Unlock(true));
     }
 
     /// <summary>

@@ -39,20 +39,7 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
             onClickEvent.Invoke();
             return;
         }
-        if (lockType == LockType.Video)
-        {
-            AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
-            {
-                if (watched)
-                {
-                    Unlock(true);
-                }
-            });
-        }
-        else
-        {
-            IapPopUp.ShowIap(iapShopType);
-        }
+        IapPopUp.OfferUnlock(lockType == LockType.Video, iapShopType, () => Unlock(true));
     }
 
     /// <summary>
