@@ -101,16 +101,13 @@ public class IapPopUp : BasePopUp
     /// </summary>
     public void OnClickVideo()
     {
-        AdsManager.Instance.ShowAds(AdType.RewardedVideo, watched =>
+        OfferUnlock(true, shopType, () =>
         {
-            if (watched)
+            if (OnVideoWatched != null)
             {
-                if (OnVideoWatched != null)
-                {
-                    OnVideoWatched();
-                }
-                Close();
+                OnVideoWatched();
             }
+            Close();
         });
     }
 

@@ -371,12 +371,12 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.routine == routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
-        /// <summary>As in Unity, pending Invoke calls are not coroutines and go on (CancelInvoke stops them).</summary>
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => c.methodName == null || !c.methodName.StartsWith("\0invoke:"));
+        /// <summary>As in Unity, pending Invoke calls are not coroutines and go on.</summary>
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => c.methodName == null || !c.methodName.StartsWith(InvokeTag));
 
-        public void Invoke(string methodName, float time) => Coroutines.Start(this, InvokeLater(methodName, time), "\0invoke:" + methodName);
-        public void CancelInvoke() => Coroutines.Stop(this, c => c.methodName != null && c.methodName.StartsWith("\0invoke:"));
-        public void CancelInvoke(string methodName) => Coroutines.Stop(this, c => c.methodName == "\0invoke:" + methodName);
+        /// <summary>Marks the name of the coroutine that waits out an Invoke.</summary>
+        const string InvokeTag = "\0invoke:";
+        public void Invoke(string methodName, float time) => Coroutines.Start(this, InvokeLater(methodName, time), InvokeTag + methodName);
         IEnumerator InvokeLater(string methodName, float time)
         {
             yield return new WaitForSeconds(time);
@@ -572,7 +572,6 @@ namespace UnityEngine
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             if (from is Behaviour b) ((Behaviour)to).enabledValue = b.enabledValue;
-            bool engineType = from.GetType().Assembly == typeof(Object).Assembly;
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 bool engine = t.Assembly == typeof(Object).Assembly;

@@ -85,7 +85,7 @@ namespace UnityEngine
         static void Broadcast(string message)
         {
             foreach (MonoBehaviour mb in behaviours.ToArray())
-                if (mb.started && mb.isActiveAndEnabled && Messages.Find(mb.GetType(), message, 0) != null) Messages.Send(mb, message);
+                if (mb.started && mb.isActiveAndEnabled) Messages.Send(mb, message);
         }
 
         internal static void Step(float dt)
