@@ -36,14 +36,17 @@ static class Program
         launch.ios_all_content = "ios.all_content ";
         launch.ios_all_level = "ios.all_level ";
         launch.ios_no_ads = "ios.no_ads ";
+        launch.ios_download_link = "https://store.example/ios/hospital-game";
         launch.gp_full_version = "gp.full_version";
         launch.gp_all_content = "gp.all_content";
         launch.gp_all_level = "gp.all_level";
         launch.gp_no_ads = "gp.no_ads";
+        launch.gp_download_link = "https://store.example/google-play/hospital-game";
         launch.amazon_full_version = "amazon.full_version";
         launch.amazon_all_content = "amazon.all_content";
         launch.amazon_all_level = "amazon.all_level";
         launch.amazon_no_ads = "amazon.no_ads";
+        launch.amazon_download_link = "https://store.example/amazon/hospital-game";
         launch.bgVolume = 0.8f;
     }
 }

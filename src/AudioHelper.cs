@@ -9,6 +9,8 @@ using UnityEngine;
 /// </summary>
 public class AudioHelper : MonoBehaviour {
 	private static AudioHelper m_instance;
+	/// <summary>Counts the voices with text; only the latest one calls back, as it owns the text bar.</summary>
+	private int m_textVoice;
 
 	public static AudioHelper Instance {
 		get {
@@ -55,15 +57,20 @@ public class AudioHelper : MonoBehaviour {
 
 	/// <summary>
 	/// Plays the voice now with its text in the BottomText, on the right when rightSide, and runs
-	/// onDone when the voice ends (on the next frame for a missing clip). Returns the voice's
-	/// length.
+	/// onDone when the voice ends (on the next frame for a missing clip), unless a newer voice with
+	/// text has started by then. Returns the voice's length.
 	/// </summary>
 	public float PlaySoundEffectWithText( string path, string text, bool rightSide, Action onDone ) {
 		float length = PlaySoundEffect( path, 1f );
 		// The text bar may be hidden between lines, so inactive objects are searched too.
 		BottomText bottomText = FindObjectOfType<BottomText>( true );
 		bottomText.ShowText( text, rightSide );
-		StartCoroutine( DelayCallBack( length, onDone ) );
+		int voice = ++m_textVoice;
+		StartCoroutine( DelayCallBack( length, () => {
+			if( voice == m_textVoice ) {
+				onDone();
+			}
+		} ) );
 		return length;
 	}
 

@@ -31,8 +31,7 @@ public class Blood : MonoBehaviour
     }
 
     /// <summary>
-    /// Removing the collider stops a second trigger, and removing this component takes it out of
-    /// the remaining-cell count.
+    /// Removing the collider stops a second trigger.
     /// </summary>
     public void StopMove()
     {

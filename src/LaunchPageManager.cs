@@ -11,18 +11,21 @@ public class LaunchPageManager : MonoBehaviour
     public string ios_all_content = string.Empty;
     public string ios_all_level = string.Empty;
     public string ios_no_ads = string.Empty;
+    public string ios_download_link = string.Empty;
 
     [Header("google play iap id")]
     public string gp_full_version = string.Empty;
     public string gp_all_content = string.Empty;
     public string gp_all_level = string.Empty;
     public string gp_no_ads = string.Empty;
+    public string gp_download_link = string.Empty;
 
     [Header("amazon iap id")]
     public string amazon_full_version = string.Empty;
     public string amazon_all_content = string.Empty;
     public string amazon_all_level = string.Empty;
     public string amazon_no_ads = string.Empty;
+    public string amazon_download_link = string.Empty;
 
     [Header("Other")]
     [Range(0.1f, 1.0f)]
@@ -47,6 +50,7 @@ public class LaunchPageManager : MonoBehaviour
         UnlockManager.all_content = ios_all_content.Trim();
         UnlockManager.all_level = ios_all_level.Trim();
         UnlockManager.no_ads = ios_no_ads.Trim();
+        UnlockManager.downloadLink = ios_download_link.Trim();
 
         // Init only reads CurrentLv, which is not one of the product-id keys.
         UnlockManager.instance.Init();
@@ -63,6 +67,7 @@ public class LaunchPageManager : MonoBehaviour
                 UnlockManager.all_content = gp_all_content.Trim();
                 UnlockManager.all_level = gp_all_level.Trim();
                 UnlockManager.no_ads = gp_no_ads.Trim();
+                UnlockManager.downloadLink = gp_download_link.Trim();
             }
             //amazon
             else
@@ -71,6 +76,7 @@ public class LaunchPageManager : MonoBehaviour
                 UnlockManager.all_content = amazon_all_content.Trim();
                 UnlockManager.all_level = amazon_all_level.Trim();
                 UnlockManager.no_ads = amazon_no_ads.Trim();
+                UnlockManager.downloadLink = amazon_download_link.Trim();
             }
         }
 

@@ -99,6 +99,7 @@ public class StoryPageManager : GamePageManager
         // The audio helper's object is destroyed so the story audio does not carry over into the
         // map page.
         Destroy(AudioHelper.Instance.gameObject);
+        AudioManager.Instance.StopMusicByPath(prevSmDisplay.typeSoundPath);
         Loading.Create("MapPage", 0f);
     }
 

@@ -2,7 +2,7 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// Appear effect for a UI button: show() pops it in from zero scale to the scale it was given,
+/// Appear effect for a UI button: hidden at zero scale until show() pops it in to the scale it was given,
 /// disAppear() shrinks it back to zero.
 /// </summary>
 public class UIEffect : Effect
@@ -14,6 +14,7 @@ public class UIEffect : Effect
     {
         _target = effectTarget != null ? effectTarget : transform;
         _showScale = _target.localScale;
+        _target.localScale = Vector3.zero;
     }
 
     public override void show()

@@ -60,7 +60,8 @@ namespace UnityEngine
         internal Vector2 Scale { get { Vector3 s = transform.lossyScale; return new Vector2(Math.Abs(s.x), Math.Abs(s.y)); } }
         internal virtual Rect Box => new Rect(Center, Vector2.zero);
         public virtual bool OverlapPoint(Vector2 p) => false;
-        internal bool Live => isActiveAndEnabled;
+        // A collider of zero width or height (or radius) touches nothing, as in Unity.
+        internal bool Live => isActiveAndEnabled && Box.width > 0 && Box.height > 0;
     }
 
     public class BoxCollider2D : Collider2D
@@ -122,7 +123,8 @@ namespace UnityEngine
                     b.velocity *= 1f / (1f + b.drag * dt);
                 }
                 b.force = Vector2.zero;
-                if (b.bodyType != RigidbodyType2D.Static) b.position += b.velocity * dt;
+                // A body at rest leaves its transform alone (under a zero-scale parent a write would lose its place).
+                if (b.bodyType != RigidbodyType2D.Static && b.velocity != Vector2.zero) b.position += b.velocity * dt;
             }
             var hinges = Object.FindObjectsOfType<HingeJoint2D>().Where(h => h.isActiveAndEnabled && h.attachedRigidbody != null).ToArray();
             foreach (HingeJoint2D h in hinges)

@@ -226,6 +226,7 @@ namespace Level1
 
         public void OnTool4Scissor1Hover(CollisionTriggerTool tool)
         {
+            tool.SetDragEnable(false);
             Transform currentTarget = tool.currentCollider.transform;
             currentTarget.Find("Arrow").gameObject.SetActive(false);
             // This runs every time the tool tweens back, so the handler is added once per bone;

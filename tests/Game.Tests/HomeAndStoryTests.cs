@@ -90,9 +90,11 @@ public class HomeAndStoryTests : GameTest
     {
         HomePageManager home = HomePage();
         Transform play = home.btnPlay.transform;
+        RawImage[] buttons = { home.btnPrivacy, home.btnReset, home.btnRateUs, home.btnStore, home.btnMore };
         EngineHost.Step();
         Assert.Equal(Vector3.zero, play.localScale);
         Assert.False(home.btnPlay.GetComponent<Button>().enabled);
+        Assert.All(buttons, b => Assert.Equal(Vector3.zero, b.transform.localScale));
 
         Until(1f);
         Assert.Equal("clip8", home.anim.currentAnimation);
@@ -106,8 +108,7 @@ public class HomeAndStoryTests : GameTest
         Assert.NotNull(Sound("Sounds/Home/logo"));
 
         Until(5.6f);
-        Assert.All(new[] { home.btnPrivacy, home.btnReset, home.btnRateUs, home.btnStore, home.btnMore },
-            b => Assert.InRange(b.transform.localScale.x, 0.1f, 0.9f));
+        Assert.All(buttons, b => Assert.InRange(b.transform.localScale.x, 0.1f, 0.9f));
         Until(7.5f);
         Assert.InRange(play.localScale.x, 0.9f, 1.1f);
         Assert.False(home.btnPlay.GetComponent<Button>().enabled);
@@ -376,7 +377,8 @@ public class HomeAndStoryTests : GameTest
     public void SkipButtonGoesAfterAPauseAndTakesOneClick()
     {
         StoryPageManager page = StoryPage();
-        EngineHost.Step();
+        EngineHost.Run(5f);
+        Assert.NotNull(Sound("Story/type"));
         page.btnSkip.transform.localScale = Vector3.one; // shown, as ShowSkip (which nothing calls) would
         EngineHost.Click(Screen(page.btnSkip.transform));
         EngineHost.Click(Screen(page.btnSkip.transform));
@@ -384,6 +386,7 @@ public class HomeAndStoryTests : GameTest
         Assert.True(Loading.current == null);
         Assert.True(EngineHost.RunUntil(() => Scene == "MapPage", 0.3f));
         Assert.Single(Object.FindObjectsOfType<Loading>());
+        Assert.Null(Sound("Story/type"));
         NoExceptions();
     }
 

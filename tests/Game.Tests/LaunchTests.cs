@@ -9,10 +9,13 @@ public class LaunchTests : GameTest
         var launch = new GameObject("LaunchPageManager").AddComponent<LaunchPageManager>();
         launch.ios_full_version = " ios.full ";
         launch.ios_all_level = "ios.levels";
+        launch.ios_download_link = " https://store.example/ios";
         launch.gp_full_version = "gp.full ";
         launch.gp_all_level = "gp.levels";
+        launch.gp_download_link = "https://store.example/gp";
         launch.amazon_full_version = " amazon.full";
         launch.amazon_all_level = "amazon.levels";
+        launch.amazon_download_link = "https://store.example/amazon";
         launch.bgVolume = 0.4f;
         return launch;
     }
@@ -30,6 +33,7 @@ public class LaunchTests : GameTest
         Assert.Equal(60, Application.targetFrameRate);
         Assert.False(Input.multiTouchEnabled);
         Assert.Equal("ios.full", UnlockManager.full_version);
+        Assert.Equal("https://store.example/ios", UnlockManager.downloadLink);
         Assert.Equal(3, UnlockManager.currentLv);
         Assert.Equal(1f, AudioListener.volume);
 
@@ -49,9 +53,9 @@ public class LaunchTests : GameTest
     }
 
     [Theory]
-    [InlineData(32, "gp.full", "gp.levels")]
-    [InlineData(7, "amazon.full", "amazon.levels")]
-    public void OnAndroidTheStoreIdsFollowThePlatformCode(int platformCode, string full, string levels)
+    [InlineData(32, "gp.full", "gp.levels", "https://store.example/gp")]
+    [InlineData(7, "amazon.full", "amazon.levels", "https://store.example/amazon")]
+    public void OnAndroidTheStoreIdsAndLinkFollowThePlatformCode(int platformCode, string full, string levels, string link)
     {
         EngineHost.Platform = RuntimePlatform.Android;
         new AndroidJavaClass(AndroidHelper.IAP_MANAGER_CLASS).SetStatic("platformCode", platformCode);
@@ -61,5 +65,6 @@ public class LaunchTests : GameTest
 
         Assert.Equal(full, UnlockManager.full_version);
         Assert.Equal(levels, UnlockManager.all_level);
+        Assert.Equal(link, UnlockManager.downloadLink);
     }
 }

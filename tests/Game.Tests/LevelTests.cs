@@ -236,6 +236,9 @@ public class LevelTests : GameTest
             swabTool = Tool("Swab", 2, "", swab2), ointment = Tool("Ointment", 2, "3use", oint), scissor2 = Tool("Scissor2", 2, "2open", sc2),
             seamer = Tool("SeamerT", 3, "2close", seam), bigband = Tool("Bigband", 3, "", band);
         Transform touch = TouchArea(needleTool);
+        // The tap target shows when its 1 s animation ends, while the second voice still plays; the old voice must not hide the third line.
+        Clip("Lx/b", 1.5f);
+        Clip("Lx/c", 2f);
 
         EngineHost.Step(3);
         Assert.True(view.gameObject.activeSelf);
@@ -257,7 +260,9 @@ public class LevelTests : GameTest
         Taps(touch, 5);
         EngineHost.Run(2.5f);
         Assert.Equal(0, plates[1].localPosition.x, 1);
-        foreach (Transform b in bones) Use(scissor1, b, 0, 3);
+        Use(scissor1, bones[0], 30, 3);
+        Assert.Equal(3, scissor1.targetColliderCount); // held on its bone for half a second, it cuts that bone once
+        foreach (Transform b in bones.Skip(1)) Use(scissor1, b, 0, 3);
         Assert.All(bones, b => Assert.False(b.gameObject.activeSelf));
         Use(magnify, mag, 0, 2);
         foreach (Transform n in nerves) Use(nerve, n, 0, 5);

@@ -256,12 +256,13 @@ public class PopupTests : GameTest
         var page = Level<Level3.LevelPageManager, Level3.GameUIController, Level3.GameViewController, Level3.LevelStartStory>(v =>
             v.mainArmature = Nest(v.container, "main/slots/hair1/shaverTarget").parent.parent.parent.gameObject.AddComponent<Bone2D.Armature>());
         EngineHost.Step(3);
-        page.uiController.ShowKillToothBugPopup(null);
-        var popup = UnityEngine.Object.FindObjectOfType<KillToothBugPopupController>();
-        EngineHost.Step(3);
-        Assert.False(popup.drugTool.gameObject.activeSelf);
         IapPopUp.Instance.OnClickVideo();
         AdsManager.Instance.FinishPendingVideo(true);
+        EngineHost.Step(3);
+        page.uiController.ShowKillToothBugPopup(null);
+        var popup = UnityEngine.Object.FindObjectOfType<KillToothBugPopupController>();
+        EngineHost.Step(5);
+        Assert.True(popup.bugTarget != null); // opening over the level, before any drag, kills nothing
         EngineHost.RunUntil(() => !BlockLayer.IsShowing && popup.bugTarget.localScale == Vector3.one, 5);
         return popup;
     }
