@@ -9,12 +9,6 @@ using UnityEngine.UI;
 public class BlockLayer : MonoBehaviour {
 	private static BlockLayer m_current;
 
-	public static bool IsShowing {
-		get {
-			return m_current != null;
-		}
-	}
-
 	public static void Show( string name ) {
 		if( m_current != null ) {
 			return;

@@ -11,9 +11,7 @@ public class IapPopUp : BasePopUp
     public enum IapShopType
     {
         Full_Decora,
-        Full_Level,
-        Full_Version,
-        No_Ads
+        Full_Level
     }
 
     public static IapPopUp Instance;
@@ -27,17 +25,17 @@ public class IapPopUp : BasePopUp
     public event Action OnVideoWatched;
 
     /// <summary>
-    /// Opens the "IapPopUp" prefab, or a plain object with the popup when Resources holds none.
+    /// Opens the "IapPopUp" prefab; returns null, as AlertPopUpController.Create does, when
+    /// Resources holds none.
     /// </summary>
     public static IapPopUp ShowIap(IapShopType type)
     {
         IapPopUp popup = Show<IapPopUp>("IapPopUp");
-        if (popup == null)
+        if (popup != null)
         {
-            popup = new GameObject("IapPopUp").AddComponent<IapPopUp>();
+            popup.shopType = type;
+            Instance = popup;
         }
-        popup.shopType = type;
-        Instance = popup;
         return popup;
     }
 
@@ -81,16 +79,6 @@ public class IapPopUp : BasePopUp
                     UnlockManager.instance.SaveUnlockAllLevel();
                     Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
                     break;
-                case IapShopType.Full_Version:
-                    UnlockManager.instance.SaveUnlockFullVersion();
-                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
-                    Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
-                    break;
-                case IapShopType.No_Ads:
-                    // UnlockManager keeps no call for this one; PluginManager reads the same key.
-                    PlayerPrefs.SetInt(UnlockManager.no_ads, 1);
-                    PlayerPrefs.Save();
-                    break;
             }
             Close();
         });
@@ -120,12 +108,8 @@ public class IapPopUp : BasePopUp
         {
             case IapShopType.Full_Decora:
                 return UnlockManager.all_content;
-            case IapShopType.Full_Level:
-                return UnlockManager.all_level;
-            case IapShopType.Full_Version:
-                return UnlockManager.full_version;
             default:
-                return UnlockManager.no_ads;
+                return UnlockManager.all_level;
         }
     }
 

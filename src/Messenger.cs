@@ -12,23 +12,7 @@ public static class Messenger {
 		Add( eventName, handler );
 	}
 
-	public static void AddListener<T>( string eventName, Action<T> handler ) {
-		Add( eventName, handler );
-	}
-
-	public static void AddListener<T, U>( string eventName, Action<T, U> handler ) {
-		Add( eventName, handler );
-	}
-
 	public static void RemoveListener( string eventName, Action handler ) {
-		Remove( eventName, handler );
-	}
-
-	public static void RemoveListener<T>( string eventName, Action<T> handler ) {
-		Remove( eventName, handler );
-	}
-
-	public static void RemoveListener<T, U>( string eventName, Action<T, U> handler ) {
 		Remove( eventName, handler );
 	}
 

@@ -1,9 +1,9 @@
-// Stands in for the ad service (interstitials, banners, rewarded videos). Shows nothing: it records what was
+// Stands in for the ad service (interstitials and rewarded videos). Shows nothing: it records what was
 // asked; a rewarded video finishes only when a test calls FinishPendingVideo.
 using System;
 using System.Collections.Generic;
 
-public enum AdType { Interstitial, Banner, RewardedVideo }
+public enum AdType { Interstitial, RewardedVideo }
 
 public class AdsManager
 {

@@ -13,9 +13,10 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InQuart, OutQuart, InOutQuart, InBack, OutBack, InOutBack }
+    /// <summary>The eases the game names; each value is 1 + 3 * family (Sine, Quad, Quart, Back) + kind (In, Out, InOut), as Easing reads it.</summary>
+    public enum Ease { Linear, OutSine = 2, InOutSine, OutQuad = 5, InQuart = 7, OutQuart, InBack = 10, OutBack }
 
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum LoopType { Restart, Yoyo }
 
     /// <summary>
     /// A tween's clock: it waits its delay, starts (takes its start values) on the first tick after that,
@@ -78,7 +79,7 @@ namespace DG.Tweening
             if (TargetGone) return;
             bool back = loopType == LoopType.Yoyo && loop % 2 == 1;
             float x = Easing.Evaluate(ease, back ? 1f - u : u);
-            set(loopType == LoopType.Incremental ? loop + x : x);
+            set(x);
         }
 
         /// <summary>A tween whose value at eased progress x is lerp(start, end, x); relative: end = start + endValue.</summary>

@@ -23,7 +23,7 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
+        public bool flipX;
     }
 
     public class LineRenderer : Renderer
@@ -82,7 +82,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
         public TextAsset(string text) { this.text = text; }
     }
 
@@ -97,7 +96,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         string state;
-        public void Play(string stateName) => state = stateName;
         public void CrossFade(string stateName, float normalizedTransitionDuration) => state = stateName;
     }
 
@@ -163,25 +161,21 @@ namespace UnityEngine
         static string Unescape(string s) => s.Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
 
         public static void SetInt(string key, int value) => values[key] = "i" + value.ToString(CultureInfo.InvariantCulture);
-        public static void SetFloat(string key, float value) => values[key] = "f" + value.ToString("R", CultureInfo.InvariantCulture);
         public static void SetString(string key, string value) => values[key] = "s" + value;
         public static int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out string v) && v[0] == 'i' ? int.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            values.TryGetValue(key, out string v) && v[0] == 'f' ? float.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
         public static string GetString(string key, string defaultValue = "") =>
             values.TryGetValue(key, out string v) && v[0] == 's' ? v.Substring(1) : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteAll() { values.Clear(); Save(); }
     }
 
-    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11, IPhonePlayer = 8, WindowsEditor = 7 }
+    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11 }
 
     public static class Application
     {
         public static int targetFrameRate = -1;
         public static RuntimePlatform platform => EngineHost.Platform;
-        public static bool isPlaying => true;
         public static string streamingAssetsPath => EngineHost.StreamingAssetsPath;
         /// <summary>Recorded in EngineHost.OpenedUrls; nothing is opened.</summary>
         public static void OpenURL(string url) { EngineHost.OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
@@ -192,19 +186,16 @@ namespace UnityEngine
     /// <summary>Unity's legacy WWW over a local file (a path or a file:// URL).</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        public string url { get; }
         public byte[] bytes { get; }
         public string error { get; }
         public bool isDone => true;
         public override bool keepWaiting => !isDone;
         public WWW(string url)
         {
-            this.url = url;
             string file = url.StartsWith("file://") ? url.Substring(7) : url;
             if (File.Exists(file)) bytes = File.ReadAllBytes(file);
             else { error = "Couldn't open file " + file; bytes = new byte[0]; }
         }
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public Texture2D texture
         {
             get
@@ -223,7 +214,5 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 }

@@ -32,12 +32,11 @@ namespace UnityEngine
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        /// <summary>Destruction happens at the end of the frame (or after t seconds), as in Unity.</summary>
-        public static void Destroy(Object obj, float t = 0f)
+        /// <summary>Destruction happens at the end of the frame, as in Unity.</summary>
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
             if (obj is Transform) { Debug.LogError("Can't destroy Transform component of '" + obj.name + "'."); return; }
-            if (t > 0f) { EngineLoop.delayedDestroys.Add((obj, Time.time + t)); return; }
             if (obj.destroyPending) return;
             obj.destroyPending = true;
             EngineLoop.pendingDestroys.Add(obj);
@@ -329,7 +328,6 @@ namespace UnityEngine
             get => new Vector2(localPositionValue.x, localPositionValue.y);
             set => localPositionValue = new Vector3(value.x, value.y, localPositionValue.z);
         }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
         /// <summary>The rect in world units (rotation ignored).</summary>
         internal Rect WorldRect()
         {
@@ -363,14 +361,7 @@ namespace UnityEngine
         internal bool awakened, started, startPending;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Messages.Find(GetType(), methodName, 0);
-            return Coroutines.Start(this, (IEnumerator)m.Invoke(this, null), methodName);
-        }
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
         /// <summary>As in Unity, pending Invoke calls are not coroutines and go on.</summary>
         public void StopAllCoroutines() => Coroutines.Stop(this, c => c.methodName == null || !c.methodName.StartsWith(InvokeTag));
 
@@ -436,25 +427,12 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Object> pendingDestroys = new List<Object>();
-        internal static readonly List<(Object obj, float at)> delayedDestroys = new List<(Object, float)>();
 
         internal static IEnumerable<GameObject> AllSceneObjects()
         {
@@ -101,7 +100,6 @@ namespace UnityEngine
             EventSystem.Dispatch();
             Broadcast("Update");
             Coroutines.Tick(false);
-            Broadcast("LateUpdate");
             DG.Tweening.TweenManager.Update(Time.deltaTime);
             Coroutines.Tick(true);
             ProcessDestroys();
@@ -109,8 +107,6 @@ namespace UnityEngine
 
         internal static void ProcessDestroys()
         {
-            foreach (var d in delayedDestroys.ToArray())
-                if (Time.time >= d.at) { delayedDestroys.Remove(d); Object.Destroy(d.obj); }
             while (pendingDestroys.Count > 0)
             {
                 Object o = pendingDestroys[0];
@@ -144,7 +140,7 @@ namespace UnityEngine
         public static void LogException(Exception e) => EngineHost.Write("Exception", e);
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input
     {
@@ -212,7 +208,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -315,7 +311,6 @@ namespace UnityEngine
             EngineLoop.roots.Clear();
             EngineLoop.behaviours.Clear();
             EngineLoop.pendingDestroys.Clear();
-            EngineLoop.delayedDestroys.Clear();
             Coroutines.Clear();
             DG.Tweening.TweenManager.Reset();
             Time.Reset();

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's 2D physics (UnityEngine): box and circle colliders in world space
-// (position, offset and scale; rotation ignored), point and circle overlap queries with layer masks,
-// rigidbodies with velocity, forces and gravity, hinge joints, and trigger enter/exit messages.
+// (position and scale; rotation ignored), point and circle overlap queries with layer masks,
+// rigidbodies with velocity, forces and gravity, hinge joints, and trigger enter messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +18,11 @@ namespace UnityEngine
 
     public class PhysicsMaterial2D : Object { }
 
-    public enum ForceMode2D { Force, Impulse }
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
     public class Rigidbody2D : Component
     {
-        public float mass = 1f, gravityScale = 1f, drag, angularVelocity;
+        public float mass = 1f, gravityScale = 1f, drag;
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public bool simulated = true;
         Vector2 v;
@@ -31,10 +30,7 @@ namespace UnityEngine
         public Vector2 velocity { get => v; set => v = value; }
         public bool isKinematic { get => bodyType != RigidbodyType2D.Dynamic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (mode == ForceMode2D.Impulse) v += f / mass; else force += f;
-        }
+        public void AddForce(Vector2 f) => force += f;
     }
 
     public class Joint2D : Behaviour
@@ -54,9 +50,8 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>(true);
-        internal Vector2 Center => transform.TransformPoint(offset);
+        internal Vector2 Center => transform.position;
         internal Vector2 Scale { get { Vector3 s = transform.lossyScale; return new Vector2(Math.Abs(s.x), Math.Abs(s.y)); } }
         internal virtual Rect Box => new Rect(Center, Vector2.zero);
         public virtual bool OverlapPoint(Vector2 p) => false;
@@ -165,7 +160,6 @@ namespace UnityEngine
                     if (Overlap(a, b)) now.Add((a, b));
                 }
             foreach (var p in now) if (!touching.Contains(p)) Send(p, "OnTriggerEnter2D");
-            foreach (var p in touching) if (!now.Contains(p) && p.Item1 && p.Item2) Send(p, "OnTriggerExit2D");
             touching = now;
         }
         static void Send((Collider2D a, Collider2D b) p, string message)

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
     }
@@ -30,8 +29,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 arg) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg); }
     }
 }
@@ -64,23 +61,16 @@ namespace UnityEngine.UI
         public int fontSize = 14;
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable, EventSystems.IPointerClickHandler
+    public class Button : MonoBehaviour, EventSystems.IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        public void OnPointerClick(EventSystems.PointerEventData eventData) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
+        public void OnPointerClick(EventSystems.PointerEventData eventData) { if (isActiveAndEnabled) onClick.Invoke(); }
     }
 
-    public class Toggle : Selectable, EventSystems.IPointerClickHandler
+    public class Toggle : MonoBehaviour, EventSystems.IPointerClickHandler
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public Graphic graphic;
-        public ToggleEvent onValueChanged = new ToggleEvent();
         ToggleGroup groupValue;
         bool isOnValue;
 
@@ -100,10 +90,9 @@ namespace UnityEngine.UI
                 isOnValue = value;
                 if (value && groupValue != null) foreach (Toggle t in groupValue.toggles.ToArray()) if (t != this) t.isOn = false;
                 if (graphic != null) graphic.gameObject.SetActive(value);
-                onValueChanged.Invoke(value);
             }
         }
-        public void OnPointerClick(EventSystems.PointerEventData eventData) { if (isActiveAndEnabled && interactable) isOn = !isOn; }
+        public void OnPointerClick(EventSystems.PointerEventData eventData) { if (isActiveAndEnabled) isOn = !isOn; }
     }
 
     public class ToggleGroup : MonoBehaviour

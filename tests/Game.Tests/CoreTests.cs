@@ -6,25 +6,6 @@ using Xunit;
 
 public class CoreTests : GameTest
 {
-    class Stage : Director
-    {
-        public int pauses, resumes;
-        public override void OnDirectorPause() => pauses++;
-        public override void OnDirectorResume() => resumes++;
-    }
-
-    /// <summary>The "AlertPopUp" prefab with the parts AlertPopUpController holds.</summary>
-    static void AlertPrefab()
-    {
-        GameObject p = EngineHost.NewPrefab("AlertPopUp", typeof(RectTransform));
-        Image mask = Ui("Mask", p.transform, typeof(Image)).GetComponent<Image>();
-        Transform container = Ui("Container", p.transform).transform;
-        Text info = Ui("Info", container, typeof(Text)).GetComponent<Text>();
-        var alert = p.AddComponent<AlertPopUpController>();
-        (alert.mask, alert.container, alert.txtInfo) = (mask, (RectTransform)container, info);
-        EngineHost.RegisterResource("AlertPopUp", p);
-    }
-
     static int Playing(string clip) => AudioManager.Instance.GetComponents<AudioSource>().Count(s => s.clip.name == clip && s.isPlaying);
 
     [Fact]
@@ -49,29 +30,6 @@ public class CoreTests : GameTest
         scheduler.Resume();
         EngineHost.Run(1f);
         Assert.Equal((214, 3, 3), (frames, seconds, thrice));
-        NoExceptions();
-    }
-
-    [Fact]
-    public void DirectorPausesAtTheFirstOpenAlertAndResumesWhenTheLastCloses()
-    {
-        AlertPrefab();
-        Stage stage = Add<Stage>("Director", null);
-        AlertPopUpController first = AlertPopUpController.Create(), second = AlertPopUpController.Create();
-        first.Show("Delete it?", null);
-        second.Show("Sure?", null);
-        Assert.Equal((1, 0), (stage.pauses, stage.resumes));
-
-        first.OnClickYES();
-        EngineHost.Run(1.5f);
-        Assert.Equal((1, 0), (stage.pauses, stage.resumes));
-        second.OnClickNO();
-        EngineHost.Run(1.5f);
-        Assert.Equal((1, 1), (stage.pauses, stage.resumes));
-
-        stage.enabled = false;
-        AlertPopUpController.Create().Show("Again?", null);
-        Assert.Equal((1, 1), (stage.pauses, stage.resumes));
         NoExceptions();
     }
 

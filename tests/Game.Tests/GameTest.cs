@@ -15,7 +15,7 @@ using Xunit;
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-    protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".txt");
+    protected readonly string prefsFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".txt");
     protected Transform canvas;
 
     protected GameTest()
@@ -31,6 +31,8 @@ public abstract class GameTest : IDisposable
         UnlockManager.no_ads = "no_ads";
         canvas = Ui("Canvas", null).transform;
         canvas.localScale = Vector3.one / 76.8f;
+        // The store popup's prefab, as the game's Resources hold it.
+        EngineHost.RegisterResource("IapPopUp", EngineHost.NewPrefab("IapPopUp", typeof(RectTransform), typeof(IapPopUp)));
     }
 
     public void Dispose()
@@ -57,6 +59,37 @@ public abstract class GameTest : IDisposable
         return go;
     }
 
+    /// <summary>The object at path under root, made (as UI objects) where missing.</summary>
+    protected static Transform Path(Transform root, string path)
+    {
+        foreach (string part in path.Split('/')) root = root.Find(part) ?? Ui(part, root).transform;
+        return root;
+    }
+
+    /// <summary>The "AlertPopUp" prefab: a mask, a container with the text and the yes and no buttons.</summary>
+    protected static void AlertPrefab()
+    {
+        GameObject prefab = EngineHost.NewPrefab("AlertPopUp", typeof(RectTransform));
+        Image mask = Ui("Mask", prefab.transform, typeof(Image)).GetComponent<Image>();
+        GameObject box = Ui("Container", prefab.transform);
+        Text text = Ui("Text", box.transform, typeof(Text)).GetComponent<Text>();
+        text.text = "Alert";
+        Ui("Yes", box.transform, typeof(Image), typeof(Button));
+        Ui("No", box.transform, typeof(Image), typeof(Button));
+        var alert = prefab.AddComponent<AlertPopUpController>();
+        alert.mask = mask;
+        alert.container = (RectTransform)box.transform;
+        alert.txtInfo = text;
+        EngineHost.RegisterResource("AlertPopUp", prefab);
+    }
+
+    public class CountingDirector : Director
+    {
+        public int pauses, resumes;
+        public override void OnDirectorPause() => pauses++;
+        public override void OnDirectorResume() => resumes++;
+    }
+
     protected static T Add<T>(string name, Transform parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
 
     /// <summary>A silent clip that Resources.Load finds under path.</summary>
@@ -72,6 +105,9 @@ public abstract class GameTest : IDisposable
     /// <summary>Sets a private or public field the scene would have serialized.</summary>
     protected static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+    /// <summary>Whether a BlockLayer stands over the UI.</summary>
+    protected static bool Blocked => UnityEngine.Object.FindObjectOfType<BlockLayer>() != null;
 
     protected static bool Logged(string text) => EngineHost.Logs.Any(l => l.Contains(text));
 

@@ -8,13 +8,6 @@ using Xunit;
 
 public class HomeAndStoryTests : GameTest
 {
-    public class CountingDirector : Director
-    {
-        public int pauses, resumes;
-        public override void OnDirectorPause() => pauses++;
-        public override void OnDirectorResume() => resumes++;
-    }
-
     static AudioSource Sound(string path) =>
         Object.FindObjectsOfType<AudioSource>().FirstOrDefault(s => s.clip != null && s.clip.name == path && s.isPlaying);
 
@@ -43,23 +36,6 @@ public class HomeAndStoryTests : GameTest
         rt.localPosition = new Vector3(x, y, 0);
         rt.sizeDelta = new Vector2(w, h);
         return rt;
-    }
-
-    /// <summary>The "AlertPopUp" prefab: a mask, a container with the text and the yes and no buttons.</summary>
-    static void AlertPrefab()
-    {
-        GameObject prefab = EngineHost.NewPrefab("AlertPopUp", typeof(RectTransform));
-        Image mask = Ui("Mask", prefab.transform, typeof(Image)).GetComponent<Image>();
-        GameObject box = Ui("Container", prefab.transform);
-        Text text = Ui("Text", box.transform, typeof(Text)).GetComponent<Text>();
-        text.text = "Alert";
-        Ui("Yes", box.transform, typeof(Image), typeof(Button));
-        Ui("No", box.transform, typeof(Image), typeof(Button));
-        var alert = prefab.AddComponent<AlertPopUpController>();
-        alert.mask = mask;
-        alert.container = (RectTransform)box.transform;
-        alert.txtInfo = text;
-        EngineHost.RegisterResource("AlertPopUp", prefab);
     }
 
     /// <summary>The HomePage scene: the page, its six buttons, the logo and the intro armature.</summary>
@@ -278,6 +254,10 @@ public class HomeAndStoryTests : GameTest
         EngineHost.Run(1.4f);
         Assert.Equal(new[] { false, true }, answers);
         Assert.All(directors, d => Assert.Equal((1, 1), (d.pauses, d.resumes)));
+
+        directors[0].enabled = false;
+        AlertPopUpController.Create().Show("Again?", null);
+        Assert.Equal((1, 2), (directors[0].pauses, directors[1].pauses));
         NoExceptions();
     }
 

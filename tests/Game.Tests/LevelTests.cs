@@ -26,12 +26,6 @@ public class LevelTests : GameTest
     Transform[] plates;
     BottomText text;
 
-    static Transform Path(Transform root, string path)
-    {
-        foreach (string part in path.Split('/')) root = root.Find(part) ?? Ui(part, root).transform;
-        return root;
-    }
-
     /// <summary>
     /// Level n's scene as its code looks it up: the Home/Store/More buttons; the bar with its plates (each 768
     /// right of its place), hand tips, second bar and icons; the subtitle bar; Level1-3's pain-sound player; the view,

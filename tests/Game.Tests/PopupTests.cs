@@ -45,16 +45,10 @@ public class PopupTests : GameTest
         return page;
     }
 
-    static Transform Nest(Transform t, string path)
-    {
-        foreach (string n in path.Split('/')) t = t.Find(n) ?? Obj(n, t).transform;
-        return t;
-    }
-
     static Level1.LevelPageManager Level1Scene() =>
         Level<Level1.LevelPageManager, Level1.GameUIController, Level1.GameViewController, Level1.LevelStartStory>(v =>
         {
-            foreach (string p in new[] { "elison/slots/body/seamers", "neck_inside/slots/gel/pathPoints", "nerve" }) Nest(v.container, p);
+            foreach (string p in new[] { "elison/slots/body/seamers", "neck_inside/slots/gel/pathPoints", "nerve" }) Path(v.container, p);
             foreach (Transform a in v.container) a.gameObject.AddComponent<Bone2D.Armature>();
         });
 
@@ -70,9 +64,9 @@ public class PopupTests : GameTest
     /// hand hint), the confirm popup and a pattern file.</summary>
     static Material BandagePrefabs()
     {
-        EngineHost.StreamingAssetsPath = Path.GetTempPath() + "game-tests-assets";
+        EngineHost.StreamingAssetsPath = System.IO.Path.GetTempPath() + "game-tests-assets";
         string png = EngineHost.StreamingAssetsPath + "/Level1/pattern/decorative_3.png";
-        Directory.CreateDirectory(Path.GetDirectoryName(png));
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(png));
         if (!File.Exists(png)) File.WriteAllBytes(png, Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
         var prefab = EngineHost.NewPrefab("BandagePopup", typeof(RectTransform));
@@ -100,12 +94,7 @@ public class PopupTests : GameTest
         c.bandageMat = new Material();
         EngineHost.RegisterResource("BandagePopup", prefab);
 
-        var alert = EngineHost.NewPrefab("AlertPopUp", typeof(RectTransform));
-        var a = alert.AddComponent<AlertPopUpController>();
-        a.mask = Ui("Mask", alert.transform, typeof(Image)).GetComponent<Image>();
-        a.container = (RectTransform)Ui("Box", alert.transform).transform;
-        a.txtInfo = Ui("Text", a.container, typeof(Text)).GetComponent<Text>();
-        EngineHost.RegisterResource("AlertPopUp", alert);
+        AlertPrefab();
         return c.bandageMat;
     }
 
@@ -254,7 +243,7 @@ public class PopupTests : GameTest
         EngineHost.RegisterResource("KillToothBugPopup", prefab);
 
         var page = Level<Level3.LevelPageManager, Level3.GameUIController, Level3.GameViewController, Level3.LevelStartStory>(v =>
-            v.mainArmature = Nest(v.container, "main/slots/hair1/shaverTarget").parent.parent.parent.gameObject.AddComponent<Bone2D.Armature>());
+            v.mainArmature = Path(v.container, "main/slots/hair1/shaverTarget").parent.parent.parent.gameObject.AddComponent<Bone2D.Armature>());
         EngineHost.Step(3);
         IapPopUp.Instance.OnClickVideo();
         AdsManager.Instance.FinishPendingVideo(true);
@@ -263,7 +252,7 @@ public class PopupTests : GameTest
         var popup = UnityEngine.Object.FindObjectOfType<KillToothBugPopupController>();
         EngineHost.Step(5);
         Assert.True(popup.bugTarget != null); // opening over the level, before any drag, kills nothing
-        EngineHost.RunUntil(() => !BlockLayer.IsShowing && popup.bugTarget.localScale == Vector3.one, 5);
+        EngineHost.RunUntil(() => !Blocked && popup.bugTarget.localScale == Vector3.one, 5);
         return popup;
     }
 
@@ -285,7 +274,7 @@ public class PopupTests : GameTest
         Assert.Equal(Color.white, drug.GetComponent<Image>().color);
 
         EngineHost.Drag(Screen(drug), Screen(bug), 10);
-        Assert.True(BlockLayer.IsShowing);
+        Assert.True(Blocked);
         EngineHost.Run(2);
         Assert.True(bug == null);
         Assert.Equal(bugAt, drug.position);
@@ -294,7 +283,7 @@ public class PopupTests : GameTest
         Assert.True(popup.doneParticle.isPlaying && !done.isPlaying);
         EngineHost.Run(1.5f);
         Assert.True(popup == null);
-        Assert.False(BlockLayer.IsShowing);
+        Assert.False(Blocked);
         Assert.True(done.isPlaying);
         NoExceptions();
     }

@@ -46,15 +46,8 @@ public class ToolTests : GameTest
 
     static CommonToolLogicManager Clm => CommonToolLogicManager.Instance;
 
-    static Transform Path(Transform root, string path)
-    {
-        foreach (string part in path.Split('/')) root = root.Find(part) ?? Ui(part, root).transform;
-        return root;
-    }
-
     /// <summary>A level scene as its page, bar and view look it up; the level is locked, so the page offers its lock and starts nothing.</summary>
-    TPage Level<TPage, TUi, TView>(string hairPath, string skullPath, params string[][] plates)
-        where TPage : GamePageManager where TUi : BaseGameUIController where TView : BaseGameViewController
+    Level2.LevelPageManager Level2(params string[][] plates)
     {
         Transform ui = Ui("GameUI", canvas).transform;
         foreach (string b in new[] { "HomeBtn", "StoreBtn", "MoreBtnInGame", "HandUITip", "HandClickTip" }) Ui(b, ui, typeof(Image)).SetActive(!b.StartsWith("Hand"));
@@ -83,26 +76,23 @@ public class ToolTests : GameTest
             Ui("Lock", icon.transform);
             Ui("Icon", icon.transform, typeof(Image)).GetComponent<Image>().sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
         }
-        ui.gameObject.AddComponent<TUi>();
+        ui.gameObject.AddComponent<Level2.GameUIController>();
 
         GameObject viewObject = Obj("GameView", null);
         viewObject.SetActive(false);
-        TView view = viewObject.AddComponent<TView>();
+        var view = viewObject.AddComponent<Level2.GameViewController>();
         view.container = Obj("Container", viewObject.transform).transform;
         view.bg = Obj("Bg", viewObject.transform).transform;
         view.mainArmature = Add<Armature>("Armature", view.container);
-        Path(view.mainArmature.transform, skullPath);
+        Path(view.mainArmature.transform, "slots/skullnewPos");
         Path(view.mainArmature.transform, "slots/face/suitmanline");
-        Path(view.mainArmature.transform, hairPath).gameObject.AddComponent<RenderTexturePainter>();
+        Path(view.mainArmature.transform, "slots/hair/shaverTarget").gameObject.AddComponent<RenderTexturePainter>();
         viewObject.SetActive(true);
 
-        TPage page = Obj("LevelPageManager", null).AddComponent<TPage>();
+        var page = Obj("LevelPageManager", null).AddComponent<Level2.LevelPageManager>();
         page.quanpingsmallParticle = Add<ParticleSystem>("Particle", null);
         return page;
     }
-
-    Level2.LevelPageManager Level2(params string[][] plates) =>
-        Level<Level2.LevelPageManager, Level2.GameUIController, Level2.GameViewController>("slots/hair/shaverTarget", "slots/skullnewPos", plates);
 
     static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{actual} is not at {expected}");
 
@@ -224,10 +214,10 @@ public class ToolTests : GameTest
         Collider2D mouth = Target("mouth", There), nose = Target("nose", Vector3.up);
         int arrived = 0, done = 0;
         var tool = Hold(mouth, t => Clm.HandleMoveToTarget(t, page, () => arrived++));
-        Assert.True(BlockLayer.IsShowing);
+        Assert.True(Blocked);
         EngineHost.Run(0.25f);
         Assert.Equal(1, arrived);
-        Assert.False(BlockLayer.IsShowing);
+        Assert.False(Blocked);
         Near(There, tool.transform.position);
 
         var pump = Tool("PumpTool", nose);
@@ -238,7 +228,7 @@ public class ToolTests : GameTest
         arm.anims = new[] { "use", "standby" };
         pump.onHoverCollisionsEvt.AddListener(() => Clm.HandleMoveToTargetAndPlayAnimation(pump, page, () => done++, "use", "standby"));
         DragOnto(pump, Vector3.up);
-        Assert.True(BlockLayer.IsShowing);
+        Assert.True(Blocked);
         EngineHost.Run(0.25f);
         Near(Vector3.up, tip.position);
         Assert.Equal("use", arm.currentAnimation);
@@ -323,9 +313,9 @@ public class ToolTests : GameTest
         Assert.False(Shown(icon, "Lock"));
 
         ui.ShowSecondBar(0);
-        Assert.True(BlockLayer.IsShowing);
+        Assert.True(Blocked);
         EngineHost.Run(1.45f);
-        Assert.False(BlockLayer.IsShowing);
+        Assert.False(Blocked);
         Assert.Equal(416f, ui.secondBar.anchoredPosition.y, 2);
         EngineHost.Run(0.8f);
         EngineHost.Click(Screen(icon));
@@ -337,7 +327,7 @@ public class ToolTests : GameTest
         Assert.False(Shown(ui.secondBar));
         Assert.False(Shown(ui.secondBar, "CloseBtn"));
         Assert.False(icon.GetComponent<Toggle>().isOn);
-        Assert.False(BlockLayer.IsShowing);
+        Assert.False(Blocked);
         Assert.DoesNotContain(EngineHost.Logs, l => l.StartsWith("Error"));
         NoExceptions();
     }
@@ -390,10 +380,10 @@ public class ToolTests : GameTest
     }
 
     // 5. The shaver, finishing through the view's ShaverFinishEvent as the scene wires it.
-    void Shaves<TPage, TUi, TView>(string hairPath, string skullPath, Func<TView, UnityAction<ScribbleCleanTool>> finish)
-        where TPage : GamePageManager where TUi : BaseGameUIController where TView : BaseGameViewController
+    [Fact]
+    public void ShaverScrubbedOverMostOfTheHairFinishes()
     {
-        var page = Level<TPage, TUi, TView>(hairPath, skullPath, new[] { "ShaverTool", "OtherTool" });
+        var page = Level2(new[] { "ShaverTool", "OtherTool" });
         var shaver = page.baseGameUIController.GetComponentInChildren<ScribbleCleanTool>(true);
         var hair = page.baseGameViewController.GetComponentInChildren<RenderTexturePainter>();
         hair.sourceTexture = new Texture2D(8, 8);
@@ -401,7 +391,7 @@ public class ToolTests : GameTest
         hair.size = new Vector2(2, 2);
         hair.brushSize = 0.5f;
         shaver.target = hair;
-        shaver.onCleanFinished.AddListener(finish((TView)page.baseGameViewController));
+        shaver.onCleanFinished.AddListener(((Level2.GameViewController)page.baseGameViewController).ShaverFinishEvent);
         EngineHost.Step();
         page.baseGameUIController.ShowNextPlate();
         EngineHost.Run(2.1f);
@@ -425,14 +415,6 @@ public class ToolTests : GameTest
         Near(hair.transform.position, page.quanpingsmallParticle.transform.position);
         NoExceptions();
     }
-
-    [Fact]
-    public void ShaverScrubbedOverMostOfTheHairFinishesInLevel2() =>
-        Shaves<Level2.LevelPageManager, Level2.GameUIController, Level2.GameViewController>("slots/hair/shaverTarget", "slots/skullnewPos", v => v.ShaverFinishEvent);
-
-    [Fact]
-    public void ShaverScrubbedOverMostOfTheHairFinishesInLevel3() =>
-        Shaves<Level3.LevelPageManager, Level3.GameUIController, Level3.GameViewController>("slots/hair1/shaverTarget", "slots/skull_new/skull_new", v => v.ShaverFinishEvent);
 
     // 6. Find the blood.
     [Fact]

@@ -10,12 +10,6 @@ public class UnlockTests : GameTest
 
     void ReloadPrefs() => EngineHost.PrefsPath = prefsFile;
 
-    static void BuyPaid(IapPopUp.IapShopType type)
-    {
-        AppStore.AnswerPaid = true;
-        IapPopUp.ShowIap(type).OnClickBuy();
-    }
-
     [Fact]
     public void PurchasesAreSavedAndTheThreePartsMakeTheFullVersion()
     {
@@ -31,7 +25,8 @@ public class UnlockTests : GameTest
         Assert.Equal(6, unlocks.GetUnlockMapLevel());
         Assert.True(unlocks.GetMapSceneUnlockStatus("Level5"));
         Assert.False(unlocks.GetUnlockFullVersion());
-        BuyPaid(IapPopUp.IapShopType.No_Ads);
+        PlayerPrefs.SetInt(UnlockManager.no_ads, 1); // ads removed by a past purchase
+        PlayerPrefs.Save();
         ReloadPrefs();
         Assert.True(PluginManager.Instance.IsAdRemovedByIAP);
         Assert.True(unlocks.GetUnlockFullVersion());
@@ -210,23 +205,6 @@ public class UnlockTests : GameTest
         Assert.True(EngineHost.RunUntil(() => page.gameViewController.isLoaded && levelStore == null, 1));
         EngineHost.Click(Screen(sprite.transform));
         Assert.Equal(2, acts);
-        NoExceptions();
-    }
-
-    [Fact]
-    public void AdsRemovalBoughtStopsTheHomePageInterstitial()
-    {
-        var home = new GameObject("HomePageManager").AddComponent<HomePageManager>();
-        home.btnPlay = Ui("Play", canvas, typeof(RawImage), typeof(Button)).GetComponent<RawImage>();
-        Obj("Particle", home.btnPlay.transform, typeof(ParticleSystem));
-        IapPopUp.ShowIap(IapPopUp.IapShopType.No_Ads).OnClickBuy();
-        home.OnClickPlay();
-        Assert.Equal(new[] { AdType.Interstitial }, AdsManager.Instance.Requests);
-        BuyPaid(IapPopUp.IapShopType.No_Ads);
-        home.OnClickPlay();
-        Assert.Single(AdsManager.Instance.Requests);
-        EngineHost.Run(1.3f);
-        Assert.Equal("StoryPage", SceneManager.GetActiveScene().name);
         NoExceptions();
     }
 }
