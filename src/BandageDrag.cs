@@ -10,8 +10,8 @@ public class BandageDrag : MonoBehaviour {
 
 	public event Action OnFinished;										//拖动到一定距离后回调
 	/// <summary>
-	/// Finish fires once the summed drag passes this value. With the default of -1 the test is
-	/// totalMoveX &gt; -1, which a rightward drag meets at once.
+	/// Finish fires once the summed drag passes this value in its direction: below it when it is
+	/// negative (the default -1, a leftward drag), above it otherwise.
 	/// </summary>
 	public float targetMoveDistanceX = -1;								//拖动距离  负为左移 正为右移
 
@@ -57,7 +57,7 @@ public class BandageDrag : MonoBehaviour {
 		//回调
 		totalMoveX += _touchDelta.x;
 		// Fires on every move after the threshold is passed, not only once.
-		if (totalMoveX > targetMoveDistanceX && OnFinished != null)
+		if ((targetMoveDistanceX < 0 ? totalMoveX < targetMoveDistanceX : totalMoveX > targetMoveDistanceX) && OnFinished != null)
 		{
 			OnFinished();
 		}

@@ -408,7 +408,7 @@ public class BaseGameUIController : MonoBehaviour {
             nextPlate = this.bottomPlatesParent.GetChild(nextPlateIndex).GetComponent<RectTransform>();
             nextPlate.gameObject.SetActive(true);
         }
-        else if (nextPlateIndex == this.platesCount)
+        else if (nextPlateIndex == this.platesCount && this._nowPlateIndex >= 0)
         {
             nowPlate = this.bottomPlatesParent.GetChild(this._nowPlateIndex).GetComponent<RectTransform>();
         }
@@ -454,7 +454,7 @@ public class BaseGameUIController : MonoBehaviour {
                 nowPlate = this.bottomPlatesParent.GetChild(this._nowPlateIndex).GetComponent<RectTransform>();
             }
         }
-        else if (nextPlateIndex == this.platesCount)
+        else if (nextPlateIndex == this.platesCount && this._nowPlateIndex >= 0)
         {
             nowPlate = this.bottomPlatesParent.GetChild(this._nowPlateIndex).GetComponent<RectTransform>();
         }

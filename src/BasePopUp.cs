@@ -122,14 +122,13 @@ public abstract class BasePopUp : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the image at path under the streaming assets onto sr. The old sprite goes first, so a
-    /// missing file leaves sr empty.
+    /// Loads the image at path under the streaming assets onto sr. A missing file leaves the old
+    /// sprite.
     /// </summary>
     protected IEnumerator LoadSpriteAndReplace(string path, SpriteRenderer sr)
     {
         WWW www = new WWW(ResManager.streamingAssetPath + path);
         yield return www;
-        sr.sprite = null;
         if (www.error == null || www.error.Length == 0)
         {
             Texture2D tex = www.texture;

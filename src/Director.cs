@@ -26,10 +26,8 @@ public abstract class Director : MonoBehaviour{
 	}
 
 	private void _OnResume() {
-		// A resume with no pause before it takes the count below zero, and later pauses then do
-		// not reach OnPause.
-		_pauseCount --;
-		if(_pauseCount == 0) {
+		// A resume with no pause before it (the director was enabled while paused) is ignored.
+		if(_pauseCount > 0 && --_pauseCount == 0) {
 			OnResume();
 		}
 	}

@@ -141,8 +141,7 @@ public class HomePageManager : GamePageManager
 
     public void OnClickPrivacy()
     {
-        // The Android URL is opened on every platform.
-        Application.OpenURL(androidPrivacyUrl);
+        Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? iosPrivacyUrl : androidPrivacyUrl);
     }
 
     void OnDisable()

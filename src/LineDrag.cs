@@ -54,23 +54,17 @@ public class LineDrag : MonoBehaviour
         // no scale or rotation.
         Vector3 finalLocalPos = transform.localPosition + direction;
         finalLocalPos.z = transform.localPosition.z;
+        if (_horizontalDrag)
+            finalLocalPos.y = transform.localPosition.y;
+        else
+            finalLocalPos.x = transform.localPosition.x;
         _touchPrevPos = nowTouchTipPos;
 
         float distance = Vector2.Distance(finalLocalPos, finishTransform.localPosition);
         // A move is taken only when it comes closer to the finish, so the object never slides back
         // and _distance only shrinks.
         if (distance < _distance) {
-            if (_horizontalDrag)
-            {
-                finalLocalPos.y = transform.localPosition.y;
-                transform.localPosition = finalLocalPos;
-            }
-            else
-            {
-                finalLocalPos.x = transform.localPosition.x;
-                transform.localPosition = finalLocalPos;
-            }
-                
+            transform.localPosition = finalLocalPos;
             _distance = distance;
         }
         else

@@ -44,8 +44,8 @@ public class LineRendererTest : MonoBehaviour
                 HingeJoint2D hinge = go.AddComponent<HingeJoint2D>();
                 hinge.autoConfigureConnectedAnchor = false;
                 hinge.connectedBody = lastBody;
-                // Pins each point to the previous body's origin.
-                hinge.connectedAnchor = Vector2.zero;
+                // Pins each point where it lies, in the previous body's space.
+                hinge.connectedAnchor = lastBody.transform.InverseTransformPoint(vec);
             }
             lastBody = body;
         }

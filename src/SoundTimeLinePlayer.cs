@@ -87,7 +87,7 @@ public class SoundTimeLinePlayer : MonoBehaviour
             data.role = contents[1];
             // An empty delay cell leaves delay at 0, and a non-numeric one throws.
             if (contents[2] != string.Empty)
-                data.delay = float.Parse(contents[2]);
+                data.delay = float.Parse(contents[2], System.Globalization.CultureInfo.InvariantCulture);
             data.filePath = contents[3];
             data.text = contents[4];
             data.animation = contents[5];
@@ -111,9 +111,7 @@ public class SoundTimeLinePlayer : MonoBehaviour
             foreach (var item in effects) {
                 SoundEffect effect = new SoundEffect();
                 string[] datas = item.Split(',');
-                // float.Parse uses the current culture, so a decimal comma locale can misread
-                // "0.5".
-                float delay = float.Parse(datas[0]);
+                float delay = float.Parse(datas[0], System.Globalization.CultureInfo.InvariantCulture);
                 string path = datas[1];
                 effect.delay = delay;
                 effect.path = path;

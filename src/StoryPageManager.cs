@@ -115,17 +115,16 @@ public class StoryPageManager : GamePageManager
     {
         WWW www = new WWW(ResManager.streamingAssetPath + url);
         yield return www;
-        // The existing texture is destroyed before checking the result, so on error the image is
-        // left without a texture.
         if (www.isDone)
         {
-            if (sr && sr.texture)
-            {
-                DestroyImmediate(sr.texture, false);
-            }
-            // An error string that is null or empty counts as success.
+            // An error string that is null or empty counts as success; only then is the old
+            // texture replaced.
             if (www.error == null || www.error.Length == 0)
             {
+                if (sr && sr.texture)
+                {
+                    DestroyImmediate(sr.texture, false);
+                }
                 Texture2D tex = www.textureNonReadable;
                 tex.wrapMode = TextureWrapMode.Clamp;
                 sr.texture = tex;

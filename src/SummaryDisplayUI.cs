@@ -67,7 +67,7 @@ public class SummaryDisplayUI : MonoBehaviour
 
     public void Show()
     {
-        StartCoroutine(StartDisplay());
+        StartCoroutine("StartDisplay");
     }
 
     IEnumerator StartDisplay()
@@ -81,7 +81,7 @@ public class SummaryDisplayUI : MonoBehaviour
         _textBgImage.rectTransform.DOSizeDelta(new Vector2(598, 191), 1.2f);
         yield return _BGImage.rectTransform.DOScale(Vector3.one, 1.2f).WaitForCompletion();
         // Not yielded, so the skip button pops in half a second after the text starts.
-        StartCoroutine(StartText());
+        StartCoroutine("StartText");
         yield return new WaitForSeconds(0.5f);
         _btnSkip.rectTransform.DOScale(Vector3.one, 1).SetEase(Ease.OutBack);
     }
@@ -106,7 +106,7 @@ public class SummaryDisplayUI : MonoBehaviour
     public void ShowText()
     {
         _nextBgImage.DOFade(0, 0.5f);
-        StartCoroutine(StartText());
+        StartCoroutine("StartText");
     }
 
     void ShowNextDisplayImage()

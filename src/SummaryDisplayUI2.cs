@@ -50,7 +50,7 @@ public class SummaryDisplayUI2 : MonoBehaviour
 
     public void Show()
     {
-        StartCoroutine(StartDisplay());
+        StartCoroutine("StartDisplay");
     }
 
     IEnumerator StartDisplay()
@@ -62,7 +62,7 @@ public class SummaryDisplayUI2 : MonoBehaviour
         _textBGImage.rectTransform.DOAnchorPosY(0, 0.8f);
         _textBGImage.DOColor(Color.white, 0.5f);
         yield return _textBGImage.rectTransform.DOScale(Vector3.one, 1.2f).WaitForCompletion();
-        StartCoroutine(StartText());
+        StartCoroutine("StartText");
         yield return new WaitForSeconds(0.5f);
         _btnSkip.rectTransform.DOScale(Vector3.one, 1).SetEase(Ease.OutBack);
     }
@@ -90,7 +90,7 @@ public class SummaryDisplayUI2 : MonoBehaviour
     public void ShowText()
     {
         _nextBgImage.DOFade(0, 0.5f);
-        StartCoroutine(StartText());
+        StartCoroutine("StartText");
     }
 
     IEnumerator StartText()

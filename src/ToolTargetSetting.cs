@@ -42,13 +42,13 @@ public  class ToolTargetSetting : MonoBehaviour {
 		var targetCheck = FindObjectsOfType<Collider2D>();
 
 		targets = new GameObject[targetCheck.Length];
+		toolTarget.Clear();
 
 		foreach( var item in targetCheck ) {
 			string tName = item.name;
-			string fName = item.transform.parent.name;
+			string fName = item.transform.parent ? item.transform.parent.name : null;
 
 			int count = 0;
-			// The dictionary is never cleared, so counts build up over repeated checks.
 			if( toolTarget.ContainsKey( tName ) ) {
 				count = toolTarget[tName];
 				toolTarget[tName] = ++count;
@@ -65,19 +65,23 @@ public  class ToolTargetSetting : MonoBehaviour {
 	void StartCheckTools() {
 		var toolsCheck = FindObjectsOfType<UGUIDrag>();
 
-		// Names entered earlier are kept; the array is only created while it is null.
-		if( toolTargetNames == null ) {
-			toolTargetNames = new string[toolsCheck.Length];
-		}
+		// Names entered earlier are kept with their tools.
+		GameObject[] oldTools = tools;
+		string[] oldNames = toolTargetNames;
+		toolTargetNames = new string[toolsCheck.Length];
 		tools = new GameObject[toolsCheck.Length];
 		foreach( var item in toolsCheck ) {
 			//通过Parent的Image图片将图片名称读取进去
-			string fName = item.transform.parent.name;
+			string fName = item.transform.parent ? item.transform.parent.name : null;
 
 		}
 
 		for( int i = 0; i < tools.Length; i++ ) {
 			tools[i] = toolsCheck[i].gameObject;
+			int old = oldTools == null || oldNames == null ? -1 : System.Array.IndexOf( oldTools, tools[i] );
+			if( old >= 0 && old < oldNames.Length ) {
+				toolTargetNames[i] = oldNames[old];
+			}
 		}
 	}
 
@@ -92,8 +96,8 @@ public  class ToolTargetSetting : MonoBehaviour {
 			var tool = tools[i].GetComponent<CollisionTriggerTool>();
 			string targetName = toolTargetNames[i];
 
-			// Names entered as empty are skipped.
-			if( tool != null && targetName != string.Empty ) {
+			// Names left empty are skipped.
+			if( tool != null && !string.IsNullOrEmpty( targetName ) ) {
 				var cs = new List<Collider2D>();
 				var tips = new List<Transform>();
 

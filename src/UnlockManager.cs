@@ -87,11 +87,9 @@ public class UnlockManager {
 	public void ResetMapLevel()
 	{
 		PlayerPrefs.SetInt("UnlockMapLevel", 1);
-        // Writes the current level before resetting it to 1, so the stored CurrentLv keeps the old
-        // value until SaveCurrentlv runs.
+        currentLv = 1;
         PlayerPrefs.SetInt("CurrentLv",currentLv);
         PlayerPrefs.Save();
-        currentLv = 1;
 	}
 
 	/// <summary>

@@ -170,7 +170,7 @@ namespace UnityEngine
         public static void DeleteAll() { values.Clear(); Save(); }
     }
 
-    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11 }
+    public enum RuntimePlatform { LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
 
     public static class Application
     {

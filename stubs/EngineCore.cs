@@ -361,6 +361,7 @@ namespace UnityEngine
         internal bool awakened, started, startPending;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
+        public Coroutine StartCoroutine(string methodName) => Coroutines.Start(this, Messages.Call(this, Messages.Find(GetType(), methodName, 0), null) as IEnumerator, methodName);
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
         /// <summary>As in Unity, pending Invoke calls are not coroutines and go on.</summary>
         public void StopAllCoroutines() => Coroutines.Stop(this, c => c.methodName == null || !c.methodName.StartsWith(InvokeTag));

@@ -182,7 +182,8 @@ namespace Level1
             Vector3 pos = (tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position);
             TouchTool touchTool = tool.GetComponentInChildren<TouchTool>();
             // Each tap advances one animation step; taps stay disabled while a step plays, so fast
-            // tapping cannot skip any step.
+            // tapping cannot skip any step. The listener of an earlier target goes first.
+            touchTool.OnTouchDown.RemoveAllListeners();
             touchTool.OnTouchDown.AddListener(() =>
             {
                 touchTool.SetTouchEnable(false);

@@ -65,9 +65,7 @@ namespace Level1
                     if (interaction == null)
                     {
                         // When the target is missing, a placeholder with a trigger collider and
-                        // SpriteTouch is built under this object but never added to
-                        // _interactionGo, so that line's animation callback would throw when it
-                        // looks the name up.
+                        // SpriteTouch is built under this object and stands in for it.
                         Debug.LogError("缺少交互对象: " + data.interaction);
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
                         GameObject go = new GameObject();
@@ -78,6 +76,9 @@ namespace Level1
                         cc.isTrigger = true;
                         SpriteTouch createdTouch = go.AddComponent<SpriteTouch>();
                         createdTouch.layerMask = 1 << 0;
+                        _interactionGo.Add(data.interaction, go);
+                        go.SetActive(false);
+                        createdTouch.onClick.AddListener(() => { OnInteraction(createdTouch); });
                     }
                     else
                     {

@@ -58,8 +58,7 @@ namespace Level1
                     GameObject interaction = GameObject.Find(data.interaction);
                     if (interaction == null)
                     {
-                        // The placeholder is not added to _interactionGo, so the animation
-                        // callback of this line would throw when it looks the name up.
+                        // A placeholder stands in for the missing target.
                         Debug.LogError("缺少交互对象: " + data.interaction);
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
                         GameObject go = new GameObject();
@@ -70,6 +69,9 @@ namespace Level1
                         cc.isTrigger = true;
                         SpriteTouch createdTouch = go.AddComponent<SpriteTouch>();
                         createdTouch.layerMask = 1 << 0;
+                        _interactionGo.Add(data.interaction, go);
+                        go.SetActive(false);
+                        createdTouch.onClick.AddListener(() => { OnInteraction(createdTouch); });
                     }
                     else
                     {

@@ -42,7 +42,7 @@ namespace Level2
             foreach (var timeLineData in _datas)
             {
                 // Entries with an interaction name need a matching scene object; missing ones get
-                // a placeholder with a trigger collider and SpriteTouch, and are not registered.
+                // a placeholder with a trigger collider and SpriteTouch, registered in their place.
                 if (timeLineData.interaction != string.Empty)
                 {
                     var go = GameObject.Find(timeLineData.interaction);
@@ -60,7 +60,7 @@ namespace Level2
                         c2D.isTrigger = true;
                         var newTouch = g.AddComponent<SpriteTouch>();
                         newTouch.layerMask = 1;
-                        continue;
+                        go = g;
                     }
 
                     // Add throws if two entries share an interaction name, so each name must be

@@ -58,8 +58,7 @@ namespace Level2
             foreach (var item in _datas)
             {
                 // An interaction object is looked up by name in the scene; a missing one is
-                // created under this story with a trigger collider and touch, but it is not added
-                // to _interactionGo, so a later line naming it would fail the dictionary lookup.
+                // created under this story with a trigger collider and touch, and stands in for it.
                 if (item.interaction != string.Empty)
                 {
                     GameObject go = GameObject.Find(item.interaction);
@@ -77,6 +76,9 @@ namespace Level2
                         c.isTrigger = true;
                         SpriteTouch touch = go_.AddComponent<SpriteTouch>();
                         touch.layerMask = 1;
+                        _interactionGo.Add(item.interaction, go_);
+                        go_.SetActive(false);
+                        touch.onClick.AddListener(delegate { OnInteraction(touch);});
                     }
                     else
                     {

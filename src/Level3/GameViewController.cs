@@ -122,6 +122,8 @@ namespace Level3{
             // trigger point lands on the target.
             var dist = tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position;
             var touchTool = tool.GetComponentInChildren<TouchTool>();
+            // The listener of an earlier target goes first.
+            touchTool.OnTouchDown.RemoveAllListeners();
             touchTool.OnTouchDown.AddListener(()=>
             {
                 // Touch stays off while an animation plays, so fast taps cannot skip an index; it
@@ -333,8 +335,11 @@ namespace Level3{
             var currentTarget = tool.currentCollider.transform;
             currentTarget.Find("Arrow").gameObject.SetActive(false);
             tool.SetDragEnable(false);
-            tool.drager.OnTweenOverAction += (obj) =>
+            // Runs once, on this screw's return; the next screw adds its own.
+            Action<UGUIDrag> onBack = null;
+            tool.drager.OnTweenOverAction += onBack = (obj) =>
             {
+                tool.drager.OnTweenOverAction -= onBack;
                 tool.SetDragEnable(true);
                 tool.RemoveCurrentCollider(()=>
                 {

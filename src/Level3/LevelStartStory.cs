@@ -54,8 +54,7 @@ namespace Level3
                         Debug.LogError("缺少交互对象: " + item.interaction);
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
                         // A placeholder with a trigger collider and SpriteTouch is built so it can
-                        // be copied into the scene, but it is not added to _interactionGo, so a
-                        // later entry using this name will throw in CheckRoleAnimation.
+                        // be copied into the scene; until then it stands in for the object.
                         var obj = new GameObject();
                         obj.transform.SetParent(transform);
                         obj.name = item.interaction;
@@ -64,6 +63,9 @@ namespace Level3
                         col.isTrigger = true;
                         var touch = obj.AddComponent<SpriteTouch>();
                         touch.layerMask = 1;
+                        _interactionGo.Add(item.interaction, obj);
+                        obj.SetActive(false);
+                        touch.onClick.AddListener(() => { OnInteraction(touch); });
                     }
                     else
                     {

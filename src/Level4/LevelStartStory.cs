@@ -53,6 +53,9 @@ namespace Level4
                         col.isTrigger = true;
                         var spriteTouch = newGo.AddComponent<SpriteTouch>();
                         spriteTouch.layerMask = 1;
+                        _interactionGo.Add(data.interaction, newGo);
+                        newGo.SetActive(false);
+                        spriteTouch.onClick.AddListener(() => { OnInteraction(spriteTouch); });
                     }
                     else
                     {

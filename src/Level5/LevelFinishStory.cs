@@ -43,9 +43,7 @@ namespace Level5 {
                         Debug.LogError("缺少交互对象: " + data.interaction);
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
                         // When the hotspot is missing, a placeholder with a trigger collider and
-                        // SpriteTouch is built under this object. It is never added to
-                        // _interactionGo, so a line that uses it fails the dictionary lookup when
-                        // its animation ends.
+                        // SpriteTouch is built under this object and stands in for it.
                         GameObject newGO = new GameObject();
                         newGO.transform.SetParent(transform);
                         newGO.name = data.interaction;
@@ -54,6 +52,9 @@ namespace Level5 {
                         col.isTrigger = true;
                         SpriteTouch sprite = newGO.AddComponent<SpriteTouch>();
                         sprite.layerMask = 1;
+                        _interactionGo.Add(data.interaction, newGO);
+                        newGO.SetActive(false);
+                        sprite.onClick.AddListener(() => { OnInteraction(sprite); });
                     }else {
                         _interactionGo.Add(data.interaction, go.gameObject);
                         // Hotspots stay hidden until the animation of their dialogue line

@@ -42,8 +42,8 @@ namespace StoryPage1
 
         /// <summary>
         /// Each named interaction object is found by scene name and hidden until its row's
-        /// animation finishes. A missing object gets a placeholder with a collider and SpriteTouch,
-        /// but the placeholder is not added to _interactionGo.
+        /// animation finishes. A missing object gets a placeholder with a collider and SpriteTouch
+        /// in its place.
         /// </summary>
         protected override void ReadData()
         {
@@ -63,7 +63,10 @@ namespace StoryPage1
                         go.transform.localScale = Vector3.one;
                         go.AddComponent<CircleCollider2D>();
                         var touch = go.AddComponent<SpriteTouch>();
-                        touch.layerMask = LayerMask.NameToLayer("Default");
+                        touch.layerMask = 1 << LayerMask.NameToLayer("Default");
+                        _interactionGo.Add(item.interaction, go);
+                        go.SetActive(false);
+                        touch.onClick.AddListener(() => OnInteraction(touch));
                     }
                     else
                     {
@@ -195,8 +198,6 @@ namespace StoryPage1
                             }
                             if (data.interaction != string.Empty)
                             {
-                                // Throws if the interaction object was not in the scene at
-                                // ReadData time, because placeholders are never registered.
                                 var go = _interactionGo[data.interaction];
                                 // The activeSelf check keeps a repeated animation callback from
                                 // showing the hand tip twice.

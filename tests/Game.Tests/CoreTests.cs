@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -77,7 +78,10 @@ public class CoreTests : GameTest
                      "left,Doctor,1.5,Voice/d1,\"Hello, friend\",talk,idle,tap,\"0.5,bomb;1,door\"\r\n" +
                      "right,Kid,,Voice/k1,Ouch,cry,,,\r\n";
 
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a device with a decimal comma
         SoundTimeLinePlayer.TimeLineData[] rows = SoundTimeLinePlayer.Instance.ReadVoiceData(csv);
+        CultureInfo.CurrentCulture = culture;
 
         Assert.Equal(2, rows.Length);
         var a = rows[0];
@@ -163,6 +167,17 @@ public class CoreTests : GameTest
         Assert.Empty(pliers.draggingTips);
         Assert.Null(pliers.startDragVoice);
         Assert.True(Logged("Target设置完成!"));
+
+        // Checked again with a new tool and a new target, both at the root: the names stay with their tools.
+        Ui("Forceps", null, typeof(UGUIDrag), typeof(CollisionTriggerTool));
+        Add<BoxCollider2D>("Loose", null);
+        setting.startCheck = true;
+        EngineHost.Step();
+        Assert.Equal(new[] { "Wound", "Mou" }, new[] { cotton, pliers }.Select(t => setting.toolTargetNames[System.Array.IndexOf(setting.tools, t.gameObject)]));
+        Assert.Equal(3, setting.toolTargetNames.Length);
+        setting.startSetupToolsTarget = true;
+        EngineHost.Step();
+        Assert.Equal(new[] { mouth }, pliers.colliders);
         NoExceptions();
     }
 
@@ -216,6 +231,7 @@ public class CoreTests : GameTest
         Assert.Equal(hand.position, line.GetPosition(0));
         for (int i = 1; i < 3; i++)
             Assert.True(Vector3.Distance(line.GetPosition(i), rope.transform.GetChild(i).position) < 0.1f);
+        Assert.InRange(Vector3.Distance(line.GetPosition(0), line.GetPosition(1)), 0.8f, 1.2f); // the links keep their length
         NoExceptions();
     }
 }

@@ -421,6 +421,17 @@ public class LevelTests : GameTest
         FinishStoryCompletes(4, 5);
     }
 
+    [Fact]
+    public void ALevelWithoutPlatesStillBringsInItsButtonsAndFreesInput()
+    {
+        Build(5, 0, null);
+        OpenByVideo();
+        EngineHost.Run(3);
+        Assert.False(Blocked);
+        Assert.Equal(-60, ((RectTransform)ui.btnHome).anchoredPosition.y, 1);
+        NoExceptions();
+    }
+
     /// <summary>Level5 has no start story and no tool handlers in src: its plate tools are counted done as in Level4.</summary>
     [Fact]
     public void Level5OpensByAWatchedVideoAndItsCountedToolsLeadThroughTheFinishStoryToLevelComplete()

@@ -134,7 +134,7 @@ public class PopupTests : GameTest
         Assert.Equal(1, popup.pattern.sprite.texture.width);
         popup.ChangePattern(Icon(popup.patternIcons, 1));
         EngineHost.Step(2);
-        Assert.Null(popup.pattern.sprite);
+        Assert.Equal(1, popup.pattern.sprite.texture.width); // no such file: the pattern stays
         NoExceptions();
     }
 

@@ -507,10 +507,20 @@ public class ToolTests : GameTest
         bandage.OnUp();
         PointerAt(4, 0, bandage.OnMove);
         Near(new Vector3(2.5f, 0, 0), bandage.transform.position);
+        var left = Add<BandageDrag>("Left", bandageMask.transform); // the default -1: a leftward drag
+        int leftDone = 0;
+        left.OnFinished += () => leftDone++;
+        PointerAt(0, 0, left.OnDown);
+        PointerAt(0.5f, 0, left.OnMove);
+        Assert.Equal(0, leftDone);
+        PointerAt(-1.5f, 0, left.OnMove);
+        Assert.Equal(1, leftDone);
 
         PointerAt(3, 0, line.OnDown);
         PointerAt(2, 1, line.OnMove);
         Assert.Equal(Vector3.zero, line.transform.position);
+        PointerAt(3, 4, line.OnMove); // mostly sideways: the part along the line counts
+        Near(Vector3.right, line.transform.position);
         PointerAt(4.5f, 1, line.OnMove);
         Near(new Vector3(2.5f, 0, 0), line.transform.position);
         Assert.Equal(0, lined);

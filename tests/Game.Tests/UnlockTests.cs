@@ -51,8 +51,7 @@ public class UnlockTests : GameTest
         unlocks.ResetMapLevel();
         Assert.Equal(1, unlocks.GetUnlockMapLevel());
         Assert.Equal(1, UnlockManager.currentLv);
-        Assert.Equal(3, PlayerPrefs.GetInt("CurrentLv"));
-        unlocks.SaveCurrentlv();
+        ReloadPrefs(); // the reset holds at the next launch
         unlocks.Init();
         Assert.Equal(1, UnlockManager.currentLv);
 
