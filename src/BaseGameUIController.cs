@@ -429,7 +429,7 @@ public class BaseGameUIController : MonoBehaviour {
             }).SetDelay(delayPlate);
             AudioManager.Instance.PlaySoundEffect("tray_out", 1.0f, delayPlate);
         }
-        return nextPlate ? true : false;
+        return nextPlate;
     }
 
     public void NextPlate()

@@ -234,7 +234,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 		Slot slot = tool.currentCollider.transform.parent.GetComponent<Slot>();
 		Color c = slot.color;
 		c.a += delta;
-		float progress = c.a / 1;
+		float progress = c.a;
 
 		Messenger.DispatchEvent( "event_show_progress_indicator" , tool.name + targetTransform.name );
 		Messenger.DispatchEvent( "event_set_progress_indicator_progress" , tool.name + targetTransform.name , progress );

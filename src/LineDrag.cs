@@ -41,7 +41,7 @@ public class LineDrag : MonoBehaviour
 
     public void OnMove()
     {
-        if (_isDown == false)
+        if (!_isDown)
             return;
         if (_isFinished)
             return;

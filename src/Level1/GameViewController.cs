@@ -235,7 +235,7 @@ namespace Level1
             tool.drager.OnTweenOverAction += ((UGUIDrag obj) =>
             {
                 tool.SetDragEnable(true);
-                if (boneNum >= 4 && isDone == false)
+                if (boneNum >= 4 && !isDone)
                 {
                     SetToolDone(tool.gameObject);
                     isDone = true;
@@ -319,7 +319,7 @@ namespace Level1
 
                 // Completion needs four nerves; nerveNum only goes up after the after_use
                 // animation finishes, so the check counts fully finished nerves.
-                if (nerveNum >= 4 && isDone == false)
+                if (nerveNum >= 4 && !isDone)
                 {
                     SetToolDone(tool.gameObject);
                     isDone = true;

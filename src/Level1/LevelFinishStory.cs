@@ -136,7 +136,7 @@ namespace Level1
             SoundTimeLinePlayer.TimeLineData data = _datas[0];
             _datas.RemoveAt(0);
             // _datas and _direction are consumed in step, so they must have the same length.
-            bool dir = _direction[0] == 0 ? false : true;
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
 
 
@@ -194,7 +194,7 @@ namespace Level1
                 {
                     // Scale is stored before it can be set to zero below, so the stored value is
                     // the original one.
-                    if (_armaturesScale.ContainsKey(arm.name) == false)
+                    if (!_armaturesScale.ContainsKey(arm.name))
                     {
                         _armaturesScale.Add(arm.name, arm.transform.localScale);
                     }
@@ -212,7 +212,7 @@ namespace Level1
                                 if (data.interaction != string.Empty)
                                 {
                                     GameObject go = _interactionGo[data.interaction];
-                                    if (go.activeSelf == false)
+                                    if (!go.activeSelf)
                                     {
                                         go.SetActive(true);
                                         LevelPageManager.Instance.uiController.ShowHandClickTip(go.transform.position);

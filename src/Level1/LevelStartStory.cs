@@ -130,7 +130,7 @@ namespace Level1
             _datas.RemoveAt(0);
             // _direction is consumed together with _datas, so the two lists must stay the same
             // length.
-            bool dir = _direction[0] == 0 ? false : true;
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
 
 
@@ -184,7 +184,7 @@ namespace Level1
                 foreach (string anim in arm.anims)
                 {
                     // Recorded before any scale is zeroed, so the stored value is the original.
-                    if (_armaturesScale.ContainsKey(arm.name) == false)
+                    if (!_armaturesScale.ContainsKey(arm.name))
                     {
                         _armaturesScale.Add(arm.name, arm.transform.localScale);
                     }
@@ -202,7 +202,7 @@ namespace Level1
                                 if (data.interaction != string.Empty)
                                 {
                                     GameObject go = _interactionGo[data.interaction];
-                                    if (go.activeSelf == false)
+                                    if (!go.activeSelf)
                                     {
                                         go.SetActive(true);
                                         LevelPageManager.Instance.uiController.ShowHandClickTip(go.transform.position);

@@ -121,7 +121,7 @@ namespace Level2
             var data = _datas[0];
             _datas.RemoveAt(0);
             // _direction must stay the same length as _datas, since both are popped together.
-            var dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
+            var dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
 
@@ -130,7 +130,7 @@ namespace Level2
                 AudioHelper.Instance.PlaySoundEffect(soundEffect.path, 1, soundEffect.delay);
             }
 
-            float time = (float) 0;
+            float time = 0f;
             if (data.filePath != string.Empty)
             {
                 // Voice with no text plays at once without waiting; with text, the delay is

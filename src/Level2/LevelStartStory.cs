@@ -143,8 +143,8 @@ namespace Level2
 
             var data = _datas[0];
             _datas.RemoveAt(0);
-            // Any non-zero direction value counts as true.
-            bool dir = (int)_direction[0] == 0 ? false : true;
+            // Any side but left counts as true.
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
 
             CheckRoleAnimation(data);

@@ -61,7 +61,7 @@ namespace Level3
             _datas.RemoveAt(0);
             CheckRoleAnimation(data);
             // Right-side speakers pass true.
-            bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             var time = AudioHelper.Instance.PlaySoundEffectWithText(data.filePath, data.text, dir, () => { bottomText.ShowNext(); });
             yield return new WaitForSeconds(time + 0.5f);

@@ -121,7 +121,7 @@ namespace Level3
             var data = _datas[0];
             _datas.RemoveAt(0);
             // Any direction other than LEFT maps to true.
-            bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
 

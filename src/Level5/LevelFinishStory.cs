@@ -95,7 +95,7 @@ namespace Level5 {
             var data = _datas[0];
             _datas.RemoveAt(0);
             // dir is true for every direction except left.
-            bool dir = _direction[0] == SoundTimeLinePlayer.SoundDir.left ? false : true;
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
             foreach (var effect in data.soundEffects) {

@@ -129,8 +129,8 @@ namespace StoryPage1
             yield return new WaitForSeconds(0.3f);
             var data = _datas[0];
             _datas.RemoveAt(0);
-            // A direction value of 0 means false and anything else means true.
-            bool dir = _direction[0] == 0 ? false : true;
+            // Left gives false; any other side gives true.
+            bool dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
             //音效
@@ -201,7 +201,7 @@ namespace StoryPage1
                                 var go = _interactionGo[data.interaction];
                                 // The activeSelf check keeps a repeated animation callback from
                                 // showing the hand tip twice.
-                                if(go.activeSelf == false)
+                                if(!go.activeSelf)
                                 {
                                     go.SetActive(true);
                                     StoryPageManager.Instance.uiController.ShowHandClickTip(go.transform.position);
