@@ -14,9 +14,9 @@ public class AlertPopUpController : MonoBehaviour {
 	void Awake(){
 		instance = this;
 
-		Color temp= mask.color;
-		temp.a = 0;
-		mask.color = temp;
+		Color maskColor= mask.color;
+		maskColor.a = 0;
+		mask.color = maskColor;
 		container.localScale = Vector3.zero;
 	}
 
@@ -112,7 +112,7 @@ public class AlertPopUpController : MonoBehaviour {
 	{
 		RectTransform _prefab = Resources.Load<RectTransform> ("AlertPopUp");
 		if (_prefab) {
-			RectTransform pop = Instantiate (_prefab) as RectTransform;
+			RectTransform pop = Instantiate (_prefab);
 			pop.SetParent (GameObject.Find ("/Canvas").transform);
 			pop.localScale = Vector3.one;
 			pop.localPosition = Vector3.zero;

@@ -178,10 +178,10 @@ public class BandagePopupController : BasePopUp
     {
         if (secondContent.childCount > 0)
         {
-            var obj = (secondContent.GetChild(0)) as RectTransform;
-            obj.SetParent(transform);
-            obj.anchoredPosition = new Vector2(2000, 2000);
-            obj.gameObject.SetActive(false);
+            var currentBar = secondContent.GetChild(0) as RectTransform;
+            currentBar.SetParent(transform);
+            currentBar.anchoredPosition = new Vector2(2000, 2000);
+            currentBar.gameObject.SetActive(false);
         }
     }
 
@@ -244,10 +244,10 @@ public class BandagePopupController : BasePopUp
 
     public void ChangePattern(GameObject go)
     {
-        string name = go.name.Substring(go.name.LastIndexOf("_") + 1);
+        string suffix = go.name.Substring(go.name.LastIndexOf("_") + 1);
         // The suffix after the last underscore picks the file, so "Pattern_5" loads
         // "decorative_5.png".
-        string path = "Level1/pattern/decorative_" + name + ".png";
+        string path = "Level1/pattern/decorative_" + suffix + ".png";
         StartCoroutine(LoadSpriteAndReplace(path, pattern));
         GamePageManager.gamePageInstance.PlayRandomSound();
     }
@@ -279,32 +279,32 @@ public class BandagePopupController : BasePopUp
             drager.dragOffsetZ = -1;
             drager.isDragOriginPoint = true;
             drager.dragOffset = new Vector2(-0.25f, 0.25f);
-            drager.OnEndDragAction += (SpriteDrag obj2) =>
+            drager.OnEndDragAction += (SpriteDrag stickerDrag) =>
             {
-                obj2.transform.localScale = Vector3.one * scale;
+                stickerDrag.transform.localScale = Vector3.one * scale;
                 var checkHit = Physics2D.OverlapPointAll(
-                                   obj2.transform.position,
+                                   stickerDrag.transform.position,
                                    1 << LayerMask.NameToLayer("UI"));
                 // A sticker dropped off the UI layer loses its drag component and shrinks away
                 // before its object is destroyed.
                 if (checkHit == null || checkHit.Length == 0)
                 {
-                    Transform temp = obj2.transform;
-                    Destroy(obj2);
-                    temp.DOScale(Vector3.zero, scale).SetEase(Ease.InBack)
-                        .OnComplete(() => { Destroy(temp.gameObject); });
+                    Transform stickerTransform = stickerDrag.transform;
+                    Destroy(stickerDrag);
+                    stickerTransform.DOScale(Vector3.zero, scale).SetEase(Ease.InBack)
+                        .OnComplete(() => { Destroy(stickerTransform.gameObject); });
                 }
             };
 
             // Holds the previous pointer position so the sticker faces its horizontal drag
             // direction; moves of 0.01 pixels or less keep the current facing.
             Vector3 mousePrePos = Vector3.zero;
-            drager.OnDragAction += (obj2) =>
+            drager.OnDragAction += (stickerDrag) =>
             {
-                var tempV = Input.mousePosition.x - mousePrePos.x;
-                if (Mathf.Abs(tempV) > 0.01f)
+                var deltaX = Input.mousePosition.x - mousePrePos.x;
+                if (Mathf.Abs(deltaX) > 0.01f)
                 {
-                    if (tempV < 0)
+                    if (deltaX < 0)
                     {
                         drager.spriteRender.flipX = true;
                     }
@@ -316,7 +316,7 @@ public class BandagePopupController : BasePopUp
                 mousePrePos = Input.mousePosition;
                 
                 var checkHit = Physics2D.OverlapPointAll(
-                                   obj2.transform.position,
+                                   stickerDrag.transform.position,
                                    1 << LayerMask.NameToLayer("UI"));
                 if (checkHit == null || checkHit.Length == 0)
                 {
@@ -329,7 +329,7 @@ public class BandagePopupController : BasePopUp
                 }
                 else
                 {
-                    obj2.transform.localScale = Vector3.one * scale;
+                    stickerDrag.transform.localScale = Vector3.one * scale;
                     sr.color = Color.white;
                 }
             };
@@ -381,7 +381,7 @@ public class BandagePopupController : BasePopUp
         float var_G;
         float var_B;
 
-        float[] HSV = new float[3];
+        float[] hsv = new float[3];
 
         var_R = (r / 255f);
         var_G = (g / 255f);
@@ -393,9 +393,9 @@ public class BandagePopupController : BasePopUp
         if (var_Min == var_Max)
         {
             v = var_Min;
-            HSV[0] = HSV[1] = 0;
-            HSV[2] = v;
-            return HSV;
+            hsv[0] = hsv[1] = 0;
+            hsv[2] = v;
+            return hsv;
         }
         else
         {
@@ -404,10 +404,10 @@ public class BandagePopupController : BasePopUp
             h = 60 * (del_Max - del_R / (var_Max - var_Min));
             s = (var_Max - var_Min) / var_Max;
             v = var_Max;
-            HSV[0] = h;
-            HSV[1] = s;
-            HSV[2] = v;
-            return HSV;
+            hsv[0] = h;
+            hsv[1] = s;
+            hsv[2] = v;
+            return hsv;
         }
     }
 
@@ -419,8 +419,8 @@ public class BandagePopupController : BasePopUp
         view.txtInfo.fontSize += 5;
         // Only a confirmed answer resets tint, pattern, drawing and stickers; declining leaves
         // everything as it was.
-        view.Show("Delete it?", (obj) => {
-            if (obj)
+        view.Show("Delete it?", (confirmed) => {
+            if (confirmed)
             {
                 ChangeBgColor(14);
                 pattern.sprite = null;
@@ -451,7 +451,7 @@ public class GameRolePainSoundPlayer : MonoBehaviour
     public string painSoundPath;
     public string treatSoundPath;
     float _painInterval;
-    float _tickInterval;
+    float _elapsed;
     bool _isStartLoop;
     /// <summary>
     /// The most recently woken instance is the one Instance returns.
@@ -466,11 +466,11 @@ public class GameRolePainSoundPlayer : MonoBehaviour
 
     void Start()
     {
-        ResetInterVal();
+        ResetInterval();
     }
     public static GameRolePainSoundPlayer Instance { get { return m_instance; } }
 
-    void ResetInterVal()
+    void ResetInterval()
     {
         _painInterval = UnityEngine.Random.Range(minInterval, maxInterval);
     }
@@ -546,14 +546,14 @@ public class GameRolePainSoundPlayer : MonoBehaviour
             return;
         }
 
-        _tickInterval += Time.deltaTime;
+        _elapsed += Time.deltaTime;
         // A new random interval between minInterval and maxInterval is picked after each pain
         // sound; the timer keeps its progress while the loop is stopped.
-        if (_tickInterval > _painInterval)
+        if (_elapsed > _painInterval)
         {
-            _tickInterval = 0;
+            _elapsed = 0;
             PlayPainSound(string.Empty);
-            ResetInterVal();
+            ResetInterval();
         }
     }
 }

@@ -131,34 +131,34 @@ public class BaseGameUIController : MonoBehaviour {
         this.tools = p.GetComponentsInChildren<BaseTool>(true);
         string id = "Level" + GamePageManager.gamePageInstance.currentLevelIndex;
         // Counts only CollisionTriggerTools, because it is incremented after the skip below.
-        int num = 1;
+        int triggerToolNumber = 1;
         // Hierarchy order, including inactive tools. With useToolInOrder this is the order the
         // tools must be used in.
-        foreach (BaseTool _tool in this.tools)
+        foreach (BaseTool tool in this.tools)
         {
             //先获得所有工具的“完成检查”组件....
-            GamePageManager.gamePageInstance.baseGameViewController.tools.Add(_tool.GetComponent<UIToolCompleteCheck>());
-            CollisionTriggerTool __tool = _tool.GetComponent<CollisionTriggerTool>();
-            if (null == __tool)
+            GamePageManager.gamePageInstance.baseGameViewController.tools.Add(tool.GetComponent<UIToolCompleteCheck>());
+            CollisionTriggerTool triggerTool = tool.GetComponent<CollisionTriggerTool>();
+            if (null == triggerTool)
             {//必须是碰撞器为Trigger的工具类型，否则跳过
                 continue;
             }
 
             // Drops the last four characters, so the first trigger tool "BrushTool" calls
             // "OnTool1BrushHover".
-            string methodName = "OnTool" + num + __tool.name.Substring(0, __tool.name.Length - 4) + "Hover";
+            string methodName = "OnTool" + triggerToolNumber + triggerTool.name.Substring(0, triggerTool.name.Length - 4) + "Hover";
             //工具碰撞后的接口
-            __tool.onHoverCollisionsEvt.AddListener(() =>
+            triggerTool.onHoverCollisionsEvt.AddListener(() =>
             {
-                GamePageManager.gamePageInstance.baseGameViewController.SendMessage(methodName, __tool);
+                GamePageManager.gamePageInstance.baseGameViewController.SendMessage(methodName, triggerTool);
             });
 
-            if (__tool.lockType == BaseTool.LockType.Video)
+            if (triggerTool.lockType == BaseTool.LockType.Video)
             {
                 //该工具的回调id：关卡名_tool_工具名(可能是“左工具”；可能是“右工具”)
-                __tool.id = id + "_tool_" + (__tool.name);
+                triggerTool.id = id + "_tool_" + triggerTool.name;
             }
-            num++;
+            triggerToolNumber++;
         }
     }
     #endregion
@@ -216,7 +216,7 @@ public class BaseGameUIController : MonoBehaviour {
     /// <summary>
     /// 手指引导
     /// </summary>
-    public void ShowHandTip(Vector3 startPos, Vector3 endPos, float during)
+    public void ShowHandTip(Vector3 startPos, Vector3 endPos, float duration)
     {
         //杀死引导动画
         m_HandTipQue.Kill(false);
@@ -229,7 +229,7 @@ public class BaseGameUIController : MonoBehaviour {
         handTip.transform.SetAsLastSibling();
 
         //引导动画
-        m_HandTipQue = DOTween.Sequence().Append(handTip.GetComponentInChildren<Image>().DOFade(1.0f, 0.2f)).Append(handTip.DOMove(endPos, during).SetEase(Ease.OutSine)).Append(handTip.GetComponentInChildren<Image>().DOFade(0f, 0.2f)).AppendInterval(0.2f).SetLoops(-1);
+        m_HandTipQue = DOTween.Sequence().Append(handTip.GetComponentInChildren<Image>().DOFade(1.0f, 0.2f)).Append(handTip.DOMove(endPos, duration).SetEase(Ease.OutSine)).Append(handTip.GetComponentInChildren<Image>().DOFade(0f, 0.2f)).AppendInterval(0.2f).SetLoops(-1);
 
         //执行动画
         m_HandTipQue.Play();
@@ -286,8 +286,7 @@ public class BaseGameUIController : MonoBehaviour {
     /// <param name="index">对应屏底栏序号</param>
     public void ShowSecondBar(int index)
     {
-        RectTransform b = this.SecondIcons[index].GetComponent<RectTransform>();
-        this.ShowSecondBar(b);
+        this.ShowSecondBar(this.SecondIcons[index].GetComponent<RectTransform>());
     }
 
     /// <summary>
@@ -378,11 +377,11 @@ public class BaseGameUIController : MonoBehaviour {
         //把该屏底栏，移回栏底
         if (m_SecondContent.childCount > 0)
         {
-            RectTransform _transform = m_SecondContent.GetChild(0) as RectTransform;
-            _transform.SetParent(this.transform);//把该工具条和内容滑动框隔离
+            RectTransform currentBar = m_SecondContent.GetChild(0) as RectTransform;
+            currentBar.SetParent(this.transform);//把该工具条和内容滑动框隔离
             // The bar is parked off-screen under this object, not returned to SecondIcons.
-            _transform.anchoredPosition = new Vector2(2000, 2000);
-            _transform.gameObject.SetActive(false);
+            currentBar.anchoredPosition = new Vector2(2000, 2000);
+            currentBar.gameObject.SetActive(false);
         }
     }
 

@@ -26,10 +26,10 @@ public abstract class BaseGameViewController : BaseView
 	public Armature mainArmature;
 
     /// <summary>
-    /// Sets the tool done.
+    /// Marks the tool done and advances the plates or the level.
     /// </summary>
-    /// <param name="t">T.</param>
-    protected void SetToolDone(GameObject t)
+    /// <param name="toolObject">The finished tool's object.</param>
+    protected void SetToolDone(GameObject toolObject)
 	{
 		// The int overload excludes the max, so this is 0 or 1: a 50% chance.
 		if(UnityEngine.Random.Range(0,2) == 0){
@@ -37,7 +37,7 @@ public abstract class BaseGameViewController : BaseView
 		}
 		
 		//如果是碰撞体游戏对象(符合鼠标事件)
-		CollisionTriggerTool _collisionTriggerTool = t.GetComponent<CollisionTriggerTool>();
+		CollisionTriggerTool _collisionTriggerTool = toolObject.GetComponent<CollisionTriggerTool>();
 		if (_collisionTriggerTool)
 		{
 			//禁用拖拽
@@ -45,7 +45,7 @@ public abstract class BaseGameViewController : BaseView
 		}
 
 		//如果符合UGUI要求组件
-		Image _image = t.GetComponent<Image>();
+		Image _image = toolObject.GetComponent<Image>();
 		if (_image)
 		{
 			//射线投射禁用
@@ -55,7 +55,7 @@ public abstract class BaseGameViewController : BaseView
 		//直接执行“GameObject.SendMessage("OnComplete")”怕快，延迟0.2秒
 		StartCoroutine(DelayCallBack(0.2f,delegate{
             //为了响应“所有工具”，把接口绑定到对应游戏对象上
-            t.SendMessage("OnComplete");
+            toolObject.SendMessage("OnComplete");
             //如果符合UGUI要求组件
             if (_image)
             {
@@ -100,7 +100,7 @@ public abstract class BaseGameViewController : BaseView
 	/// </summary>
 	protected abstract void OnAllToolsDone();
     /// <summary>
-    /// Games the done.
+    /// Marks the level complete.
     /// </summary>
     protected virtual void OnGameDone()
     {

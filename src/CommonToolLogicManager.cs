@@ -98,7 +98,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 
 			// The done callback is hooked only after BackPosition starts, so it fires once the
 			// tool's return tween ends.
-			Action _ActionDone = () => {
+			Action actionDone = () => {
 				tool.drager.BackPosition();
 				tool.drager.OnTweenOverAction += ( UGUIDrag obj ) => {
 					//done
@@ -112,7 +112,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 
 			//目标骨骼消失动画
 			tool.RemoveCurrentCollider( () => {
-				_ActionDone.Invoke();
+				actionDone.Invoke();
 			} );
 		}
 
@@ -157,7 +157,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 		if( handle.userFloat >= TimesNum ) {
 			DOTween.To( ()=> slot.color , ( Color color)=>slot.color = color , Color.clear , 0.5f );
 
-			Action _ActionDone = () => {
+			Action actionDone = () => {
 				tool.drager.BackPosition();
 				tool.drager.OnTweenOverAction += ( UGUIDrag obj ) => {
 					tool.StopSounds();
@@ -166,7 +166,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 			};
 
 			tool.RemoveCurrentCollider( () => {
-				_ActionDone.Invoke();
+				actionDone.Invoke();
 			} );
 			pageManager.quanpingsmallParticle.transform.position = targetTransform.position;
 			pageManager.quanpingsmallParticle.Play();
@@ -178,7 +178,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 	/// Alpha falls by delta per call, and the target counts as erased at 0.3. Starting from 1.0
 	/// with 0.005, that takes 140 calls.
 	/// </summary>
-	public void HandleErase( CollisionTriggerTool tool, GamePageManager pageManager, Action doneCallback ,float delta = 0.005f,bool destoryCollider = true) {
+	public void HandleErase( CollisionTriggerTool tool, GamePageManager pageManager, Action doneCallback ,float delta = 0.005f,bool destroyCollider = true) {
 		//根据collider的名称设置，获取目标transform
 		Transform targetTransform = tool.currentCollider.transform;
 
@@ -200,7 +200,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 			c.a = 0f;
 			DOTween.To( ()=> slot.color , ( Color color ) => slot.color = color , Color.clear , 0.5f );
 
-			Action _ActionDone = () => {
+			Action actionDone = () => {
 				tool.drager.BackPosition();
 				tool.drager.OnTweenOverAction += ( UGUIDrag obj ) => {
 					tool.StopSounds();
@@ -211,8 +211,8 @@ public class CommonToolLogicManager : MonoBehaviour {
 			//橡皮擦擦没
 
 			tool.RemoveCurrentCollider( () => {
-				_ActionDone.Invoke();
-			} , destoryCollider);
+				actionDone.Invoke();
+			} , destroyCollider);
 
 			pageManager.quanpingsmallParticle.transform.position = targetTransform.position;
 			pageManager.quanpingsmallParticle.Play();
@@ -226,7 +226,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 	/// The reverse of HandleErase: alpha rises by delta per call and the target is done at 1, where
 	/// progress equals alpha.
 	/// </summary>
-	public void HandleDisplaySlot( CollisionTriggerTool tool, GamePageManager pageManager, Action doneCallback ,float delta = 0.005f,bool destoryCollider = true) {
+	public void HandleDisplaySlot( CollisionTriggerTool tool, GamePageManager pageManager, Action doneCallback ,float delta = 0.005f,bool destroyCollider = true) {
 		//根据collider的名称设置，获取目标transform
 		Transform targetTransform = tool.currentCollider.transform;
 
@@ -242,7 +242,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 		if( c.a >= 1f ) { //完成显示逻辑后的动作
 			c.a = 1f;
 
-			Action _ActionDone = () => {
+			Action actionDone = () => {
 				tool.drager.BackPosition();
 				tool.drager.OnTweenOverAction += ( UGUIDrag obj ) => {
 					tool.StopSounds();
@@ -250,8 +250,8 @@ public class CommonToolLogicManager : MonoBehaviour {
 				};
 			};
 			tool.RemoveCurrentCollider( () => {
-				_ActionDone.Invoke();
-			} , destoryCollider);
+				actionDone.Invoke();
+			} , destroyCollider);
 			pageManager.quanpingsmallParticle.transform.position = targetTransform.position;
 			pageManager.quanpingsmallParticle.Play();
 			AudioManager.Instance.PlaySoundEffect( "UI/shiny" );
@@ -315,10 +315,10 @@ public class CommonToolLogicManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Only one call per target: the collider is removed at once and the colour tweens over delta
+	/// Only one call per target: the collider is removed at once and the colour tweens over duration
 	/// seconds.
 	/// </summary>
-	public void HandleSlotColorChange(CollisionTriggerTool tool , Color targetColor , Action callbackFunction , Action eachCallback,float delta = 0.3f) {
+	public void HandleSlotColorChange(CollisionTriggerTool tool , Color targetColor , Action callbackFunction , Action eachCallback,float duration = 0.3f) {
 
 		//根据collider的名称设置，获取目标transform
 		Transform targetTransform = tool.currentCollider.transform;
@@ -337,7 +337,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 		eachCallback.Invoke();
 
 		//进行色彩修改
-		DOTween.To( () => parentSlot.color , ( c )=>parentSlot.color = c , targetColor , delta ).OnComplete( () => {
+		DOTween.To( () => parentSlot.color , ( c )=>parentSlot.color = c , targetColor , duration ).OnComplete( () => {
 			// Writes the exact target colour in case the tween stopped short of it.
 			parentSlot.color = targetColor;
 		} );
@@ -346,7 +346,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 	/// <summary>
 	/// Same as HandleSlotColorChange, but tints the parent's SpriteRenderer instead of a Slot.
 	/// </summary>
-	public void HandleSpriteRenderColorChange(CollisionTriggerTool tool , Color targetColor , Action callbackFunction , Action eachCallback,float delta = 0.3f) {
+	public void HandleSpriteRenderColorChange(CollisionTriggerTool tool , Color targetColor , Action callbackFunction , Action eachCallback,float duration = 0.3f) {
 
 		//根据collider的名称设置，获取目标transform
 		Transform targetTransform = tool.currentCollider.transform;
@@ -355,7 +355,7 @@ public class CommonToolLogicManager : MonoBehaviour {
 		targetTransform.Find("Arrow").gameObject.SetActive( false );
 
 		//根据collider的父物体拿到SpriteRenderer，通过改变父物体的颜色，来让被选择显示的那块出现别的颜色
-		SpriteRenderer parentSlot = targetTransform.parent.GetComponent<SpriteRenderer>();
+		SpriteRenderer parentRenderer = targetTransform.parent.GetComponent<SpriteRenderer>();
 
 		tool.RemoveCurrentCollider( ()=>{
 			callbackFunction();
@@ -365,8 +365,8 @@ public class CommonToolLogicManager : MonoBehaviour {
 		eachCallback.Invoke();
 
 		//进行色彩修改
-		DOTween.To( () => parentSlot.color , ( c )=>parentSlot.color = c , targetColor , delta ).OnComplete( () => {
-			parentSlot.color = targetColor;
+		DOTween.To( () => parentRenderer.color , ( c )=>parentRenderer.color = c , targetColor , duration ).OnComplete( () => {
+			parentRenderer.color = targetColor;
 		} );
 	}
 }

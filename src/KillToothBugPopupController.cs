@@ -40,14 +40,14 @@ public class KillToothBugPopupController : BasePopUp
         bugTarget.transform.DOScale(Vector3.one, 0.5f);
     }
 
-    private void DrugTool_OnTriggerEnter(Collider2D obj)
+    private void DrugTool_OnTriggerEnter(Collider2D other)
     {
         // Routing depends on exact collider object names; other colliders are ignored.
-        if(obj.name == "Map") 
+        if(other.name == "Map") 
         {
             ResetDrugPosition();
         }
-        else if (obj.name == "BugTarget")
+        else if (other.name == "BugTarget")
         {
             OnDrugHoverBugTarget();
         }

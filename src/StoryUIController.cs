@@ -59,7 +59,7 @@ public class StoryUIController : MonoBehaviour
     /// The sequence fades in, moves over the given duration, fades out, then pauses 0.2 s, and
     /// loops until HideHandTip or another call kills it.
     /// </summary>
-    public void ShowHandTip(Vector3 startPos,Vector3 endPos,float during) {
+    public void ShowHandTip(Vector3 startPos,Vector3 endPos,float duration) {
         m_HandTipQue.Kill();
         handTip.gameObject.SetActive(true);
         handTip.GetComponentInChildren<Image>().color = Color.white;
@@ -68,7 +68,7 @@ public class StoryUIController : MonoBehaviour
         handTip.transform.SetAsLastSibling();
         m_HandTipQue = DOTween.Sequence();
         m_HandTipQue.Append(handTip.GetComponentInChildren<Image>().DOFade(1, 0.2f));
-        m_HandTipQue.Append(handTip.DOMove(endPos, during).SetEase(Ease.OutSine));
+        m_HandTipQue.Append(handTip.DOMove(endPos, duration).SetEase(Ease.OutSine));
         m_HandTipQue.Append(handTip.GetComponentInChildren<Image>().DOFade(0, 0.2f));
         m_HandTipQue.AppendInterval(0.2f);
         m_HandTipQue.SetLoops(-1, LoopType.Restart);
