@@ -40,22 +40,22 @@ public class BandageDrag : MonoBehaviour {
 		if (!_isDown)
 			return;
 
-		Vector3 _curTouchPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-		Vector3 _touchDelta =  _curTouchPos - _touchPrevPos;
+		Vector3 curTouchPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+		Vector3 touchDelta =  curTouchPos - _touchPrevPos;
 
 		//纱布移动
-		transform.DOLocalMoveX(_touchDelta.x, Time.deltaTime).SetRelative();
-		_touchPrevPos = _curTouchPos;
+		transform.DOLocalMoveX(touchDelta.x, Time.deltaTime).SetRelative();
+		_touchPrevPos = curTouchPos;
 
 		//蒙版
 		Rect newMask = maskDisplay.maskSize;
 		// Mask width grows by the same delta as the bandage moves, keeping the reveal in step with
 		// it.
-		newMask.width += _touchDelta.x;
+		newMask.width += touchDelta.x;
 		DOTween.To(() => maskDisplay.maskSize, (Rect sz) => maskDisplay.maskSize = sz, newMask, Time.deltaTime);
 
 		//回调
-		totalMoveX += _touchDelta.x;
+		totalMoveX += touchDelta.x;
 		// Fires on every move after the threshold is passed, not only once.
 		if ((targetMoveDistanceX < 0 ? totalMoveX < targetMoveDistanceX : totalMoveX > targetMoveDistanceX) && OnFinished != null)
 		{

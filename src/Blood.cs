@@ -9,7 +9,7 @@ public class Blood : MonoBehaviour
     /// <summary>
     /// Starting at 2 means the first new force is picked after about 1 s, not 3 s.
     /// </summary>
-    private float deltaT = 2f;
+    private float elapsed = 2f;
 
     void Start()
     {
@@ -17,11 +17,11 @@ public class Blood : MonoBehaviour
     }
     void Update()
     {
-        deltaT += Time.deltaTime;
+        elapsed += Time.deltaTime;
 
-        if(deltaT > 3f)
+        if(elapsed > 3f)
         {
-            deltaT = 0f;
+            elapsed = 0f;
             // A small random push on each axis is applied every frame for 3 s, giving a slow
             // drift.
             force = new Vector2(Random.Range(-0.1f, 0.1f), Random.Range(-0.1f, 0.1f));

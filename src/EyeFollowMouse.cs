@@ -18,7 +18,7 @@ public class EyeFollowMouse : MonoBehaviour {
 
 
 	//记录初始本地坐标点
-	private Vector3 m_Pos = Vector3.zero;
+	private Vector3 m_StartPos = Vector3.zero;
 
 	//用于计时的坐标系限制范围，基于初始位置形成偏移
 	private float m_MinX;
@@ -31,16 +31,16 @@ public class EyeFollowMouse : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		//记录初始位置
-		m_Pos = transform.localPosition;
+		m_StartPos = transform.localPosition;
 		UpdateData ();
 	}
 
 	//根据偏移量计算坐标范围
 	void UpdateData() {
-		m_MaxX = m_Pos.x + radiusX;
-		m_MaxY = m_Pos.y + radiusY;
-		m_MinX = m_Pos.x - radiusX;
-		m_MinY = m_Pos.y - radiusY;
+		m_MaxX = m_StartPos.x + radiusX;
+		m_MaxY = m_StartPos.y + radiusY;
+		m_MinX = m_StartPos.x - radiusX;
+		m_MinY = m_StartPos.y - radiusY;
 	}
 
 	// Update is called once per frame
@@ -53,9 +53,9 @@ public class EyeFollowMouse : MonoBehaviour {
 		//点击则跟随，否则回归初始位置
 		if (Input.GetMouseButton (0)) {
 			//移动指向坐标
-			Vector3 dis = Camera.main.ScreenToWorldPoint (Input.mousePosition) - transform.localPosition;
-			dis = dis.normalized;
-			Vector3 newPos = transform.localPosition + dis;
+			Vector3 direction = Camera.main.ScreenToWorldPoint (Input.mousePosition) - transform.localPosition;
+			direction = direction.normalized;
+			Vector3 newPos = transform.localPosition + direction;
 
 			//限制范围在坐标范围内跟随，得到两个点的方向
 			newPos.x = Mathf.Clamp (newPos.x, m_MinX, m_MaxX);
@@ -66,7 +66,7 @@ public class EyeFollowMouse : MonoBehaviour {
 			transform.localPosition = Vector3.Lerp (transform.localPosition, newPos, followDamp * Time.deltaTime);
 
 		} else {
-			transform.localPosition = Vector3.Lerp (transform.localPosition, m_Pos, backDamp * Time.deltaTime);
+			transform.localPosition = Vector3.Lerp (transform.localPosition, m_StartPos, backDamp * Time.deltaTime);
 		}
 
 	}

@@ -23,33 +23,33 @@ public class FindBloodGame : MonoBehaviour
     public event Action OnFindBloodGameExit;
     void Start()
     {
-        joystick.OnJoystickMovement += delegate (JoystickController arg1, Vector2 arg2)
+        joystick.OnJoystickMovement += delegate (JoystickController stick, Vector2 direction)
         {
             // The joystick vector is scaled by 4 into the lens velocity.
-            maskBody.velocity = arg2 * 4f;
+            maskBody.velocity = direction * 4f;
             bloodMask.isEnable = true;
 
             StopHint();
         };
 
-        joystick.OnEndJoystickMovement += delegate (JoystickController obj)
+        joystick.OnEndJoystickMovement += delegate (JoystickController stick)
         {
             maskBody.velocity = Vector2.zero;
             bloodMask.isEnable = false;
         };
 
         // A captured local so the first-find voice plays only once.
-        bool _isPlayedFindVirusVoice = false;
+        bool playedFindVoice = false;
 
-        bloodMask.OnFindBlood += delegate (Transform obj)
+        bloodMask.OnFindBlood += delegate (Transform blood)
         {
-            if (!_isPlayedFindVirusVoice)
+            if (!playedFindVoice)
             {
                 AudioManager.Instance.PlaySoundEffect("Vo/76", 1);
             }
-            _isPlayedFindVirusVoice = true;
+            playedFindVoice = true;
 
-            obj.DOScale(Vector3.zero, 0.7f).SetEase(Ease.InBack).OnComplete(delegate
+            blood.DOScale(Vector3.zero, 0.7f).SetEase(Ease.InBack).OnComplete(delegate
             {
                 // Each find lights the next slot in bottom; there must be at least as many slots
                 // as cells.
@@ -63,7 +63,7 @@ public class FindBloodGame : MonoBehaviour
                     {
                         if (particle != null)
                         {
-                            particle.transform.position = obj.position;
+                            particle.transform.position = blood.position;
                             particle.Play();
                         }
 

@@ -125,9 +125,9 @@ public class HomePageManager : GamePageManager
     {
         AlertPopUpController confirmPopup = AlertPopUpController.Create();
         confirmPopup.txtInfo.fontSize +=5 ;
-        confirmPopup.Show("Reset all progress?", obj =>
+        confirmPopup.Show("Reset all progress?", confirmed =>
         {
-            if (obj)
+            if (confirmed)
             {
                 UnlockManager.instance.ResetMapLevel();
             }

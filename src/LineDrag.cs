@@ -78,10 +78,10 @@ public class LineDrag : MonoBehaviour
             direction.y = 0;
         else
             direction.x = 0;
-        Rect reca = maskDisplay.maskSize;
-        reca.position += (Vector2)direction;
+        Rect newMask = maskDisplay.maskSize;
+        newMask.position += (Vector2)direction;
         // The mask tweens over a single frame to follow the same step on the drag axis.
-        DOTween.To(() => maskDisplay.maskSize, (sz) => maskDisplay.maskSize = sz, reca, Time.deltaTime);
+        DOTween.To(() => maskDisplay.maskSize, (sz) => maskDisplay.maskSize = sz, newMask, Time.deltaTime);
 
         if(_distance < 0.3f)
         {

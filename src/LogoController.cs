@@ -4,10 +4,10 @@ using UnityEngine.EventSystems;
 
 public class LogoController : MonoBehaviour, IPointerClickHandler {
 
-	float m_sc;
+	float m_baseScale;
 	// Use this for initialization
 	void Start () {
-		m_sc = 1f;
+		m_baseScale = 1f;
 	}
 
 	public void OnPointerClick(PointerEventData eventData)
@@ -16,12 +16,12 @@ public class LogoController : MonoBehaviour, IPointerClickHandler {
 		// completes.
 		enabled = false;
 		AudioManager.Instance.PlayMusic("Home/femalelogo0011", 1f, false, true);
-		Sequence m_seq = DOTween.Sequence();
-		m_seq.Append(transform.DOScale(new Vector3(m_sc + 0.05f, m_sc - 0.05f, 1), 0.15f));
-		m_seq.Append(transform.DOScale(new Vector3(m_sc - 0.05f, m_sc + 0.05f, 1), 0.2f));
-		m_seq.Append(transform.DOScale(new Vector3(m_sc, m_sc, 1), 0.15f));
-		m_seq.Play();
-		m_seq.OnComplete(() => {
+		Sequence seq = DOTween.Sequence();
+		seq.Append(transform.DOScale(new Vector3(m_baseScale + 0.05f, m_baseScale - 0.05f, 1), 0.15f));
+		seq.Append(transform.DOScale(new Vector3(m_baseScale - 0.05f, m_baseScale + 0.05f, 1), 0.2f));
+		seq.Append(transform.DOScale(new Vector3(m_baseScale, m_baseScale, 1), 0.15f));
+		seq.Play();
+		seq.OnComplete(() => {
 			enabled = true;
 		});
 		AudioManager.Instance.PlaySoundEffect("Home/logohit");

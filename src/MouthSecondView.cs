@@ -15,9 +15,9 @@ public class MouthSecondView : MonoBehaviour
     void Awake()
     {
         mask = transform.Find("Mask").GetComponent<SpriteRenderer>();
-        Color endColor = Color.black;
-        endColor.a = 0f;
-        mask.color = endColor;
+        Color clearBlack = Color.black;
+        clearBlack.a = 0f;
+        mask.color = clearBlack;
 
         container = transform.Find("Container");
         mainArmature = container.GetComponentInChildren<Bone2D.Armature>();

@@ -110,11 +110,9 @@ public class SoundTimeLinePlayer : MonoBehaviour
             string[] effects = soundeffect.Split(';');
             foreach (var item in effects) {
                 SoundEffect effect = new SoundEffect();
-                string[] datas = item.Split(',');
-                float delay = float.Parse(datas[0], System.Globalization.CultureInfo.InvariantCulture);
-                string path = datas[1];
-                effect.delay = delay;
-                effect.path = path;
+                string[] parts = item.Split(',');
+                effect.delay = float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture);
+                effect.path = parts[1];
                 list.Add(effect);
             }
         }

@@ -111,7 +111,7 @@ public class StoryPageManager : GamePageManager
 
 
 
-    protected IEnumerator LoadSpriteAndReplace(string url, RawImage sr, System.Action<Texture2D> callBack = null)
+    protected IEnumerator LoadSpriteAndReplace(string url, RawImage image, System.Action<Texture2D> callBack = null)
     {
         WWW www = new WWW(ResManager.streamingAssetPath + url);
         yield return www;
@@ -121,13 +121,13 @@ public class StoryPageManager : GamePageManager
             // texture replaced.
             if (www.error == null || www.error.Length == 0)
             {
-                if (sr && sr.texture)
+                if (image && image.texture)
                 {
-                    DestroyImmediate(sr.texture, false);
+                    DestroyImmediate(image.texture, false);
                 }
                 Texture2D tex = www.textureNonReadable;
                 tex.wrapMode = TextureWrapMode.Clamp;
-                sr.texture = tex;
+                image.texture = tex;
                 tex.name = url;
                 if (callBack != null)
                     callBack(tex);

@@ -56,10 +56,10 @@ public class SummaryDisplayUI : MonoBehaviour
         _BGImage.transform.localScale = Vector3.one * 2;
         _BGImage.rectTransform.DOAnchorPosY(-137, 0);
         _btnSkip.rectTransform.localScale = Vector3.zero;
-        UITouchScale t = _btnSkip.GetComponent<UITouchScale>();
+        UITouchScale touchScale = _btnSkip.GetComponent<UITouchScale>();
         // Clearing first keeps a single Skip listener on the button.
-        t.onTouchClick.RemoveAllListeners();
-        t.onTouchClick.AddListener(() =>
+        touchScale.onTouchClick.RemoveAllListeners();
+        touchScale.onTouchClick.AddListener(() =>
         {
             Skip();
         });
@@ -128,7 +128,7 @@ public class SummaryDisplayUI : MonoBehaviour
             if (OnFinished == null)
                 break;
             ShowNextDisplayImage();
-            float dt = AudioHelper.Instance.PlaySoundEffect(_currentSoundName, 1);
+            float clipLength = AudioHelper.Instance.PlaySoundEffect(_currentSoundName, 1);
             if (soundIndex == 0)
             {
                 _BGImage.gameObject.SetActive(true);
@@ -137,13 +137,13 @@ public class SummaryDisplayUI : MonoBehaviour
             if (soundIndex >= 0)
             {
                 _nextText.text = string.Empty;
-                // Typing ends 0.2s before the clip's duration: with dt = 3 the text takes 2.8s and
+                // Typing ends 0.2s before the clip's duration: with clipLength = 3 the text takes 2.8s and
                 // the next line starts after 3.8s.
-                _nextText.DOText(displayStrings[soundIndex], dt - 0.2f).SetEase(Ease.Linear);
+                _nextText.DOText(displayStrings[soundIndex], clipLength - 0.2f).SetEase(Ease.Linear);
             }
             // Never reset, so a second run continues after the last line shown.
             soundIndex++;
-            yield return new WaitForSeconds(dt + 0.8f);
+            yield return new WaitForSeconds(clipLength + 0.8f);
         }
         AudioManager.Instance.StopMusicByPath(typeSoundPath);
         if (OnFinished != null)

@@ -39,10 +39,10 @@ public class SummaryDisplayUI2 : MonoBehaviour
         _textBGImage.transform.localScale = Vector3.one * 2;
         _textBGImage.rectTransform.DOAnchorPosY(-137, 0);
         _btnSkip.rectTransform.localScale = Vector3.zero;
-        UITouchScale t = _btnSkip.GetComponent<UITouchScale>();
+        UITouchScale touchScale = _btnSkip.GetComponent<UITouchScale>();
         // Clearing first keeps a single Skip listener.
-        t.onTouchClick.RemoveAllListeners();
-        t.onTouchClick.AddListener(() =>
+        touchScale.onTouchClick.RemoveAllListeners();
+        touchScale.onTouchClick.AddListener(() =>
         {
             Skip();
         });
@@ -103,7 +103,7 @@ public class SummaryDisplayUI2 : MonoBehaviour
             // A listener on OnFinished is required for any line to play.
             if (OnFinished == null)
                 break;
-            float dt = AudioHelper.Instance.PlaySoundEffect(_currentSoundName, 1);
+            float clipLength = AudioHelper.Instance.PlaySoundEffect(_currentSoundName, 1);
             if (soundIndex == 0)
             {
                 _textBGImage.gameObject.SetActive(true);
@@ -112,12 +112,12 @@ public class SummaryDisplayUI2 : MonoBehaviour
             if (soundIndex >= 0)
             {
                 _nextText.text = string.Empty;
-                // With dt = 3, typing takes 2.8s and the next line begins 3.8s later.
-                _nextText.DOText(displayStrings[soundIndex], dt - 0.2f).SetEase(Ease.Linear);
+                // With clipLength = 3, typing takes 2.8s and the next line begins 3.8s later.
+                _nextText.DOText(displayStrings[soundIndex], clipLength - 0.2f).SetEase(Ease.Linear);
             }
             // Never reset; a repeat run resumes after the last line.
             soundIndex++;
-            yield return new WaitForSeconds(dt + 0.8f);
+            yield return new WaitForSeconds(clipLength + 0.8f);
         }
         AudioManager.Instance.StopMusicByPath(typeSoundPath);
         if (OnFinished != null)

@@ -45,15 +45,15 @@ public  class ToolTargetSetting : MonoBehaviour {
 		toolTarget.Clear();
 
 		foreach( var item in targetCheck ) {
-			string tName = item.name;
+			string colliderName = item.name;
 			string fName = item.transform.parent ? item.transform.parent.name : null;
 
 			int count = 0;
-			if( toolTarget.ContainsKey( tName ) ) {
-				count = toolTarget[tName];
-				toolTarget[tName] = ++count;
+			if( toolTarget.ContainsKey( colliderName ) ) {
+				count = toolTarget[colliderName];
+				toolTarget[colliderName] = ++count;
 			} else {
-				toolTarget.Add( tName, count );
+				toolTarget.Add( colliderName, count );
 			}
 		}
 		checkedToolTargetNames = toolTarget.Keys.ToArray();
@@ -78,9 +78,9 @@ public  class ToolTargetSetting : MonoBehaviour {
 
 		for( int i = 0; i < tools.Length; i++ ) {
 			tools[i] = toolsCheck[i].gameObject;
-			int old = oldTools == null || oldNames == null ? -1 : System.Array.IndexOf( oldTools, tools[i] );
-			if( old >= 0 && old < oldNames.Length ) {
-				toolTargetNames[i] = oldNames[old];
+			int oldIndex = oldTools == null || oldNames == null ? -1 : System.Array.IndexOf( oldTools, tools[i] );
+			if( oldIndex >= 0 && oldIndex < oldNames.Length ) {
+				toolTargetNames[i] = oldNames[oldIndex];
 			}
 		}
 	}
@@ -98,14 +98,14 @@ public  class ToolTargetSetting : MonoBehaviour {
 
 			// Names left empty are skipped.
 			if( tool != null && !string.IsNullOrEmpty( targetName ) ) {
-				var cs = new List<Collider2D>();
+				var colliders = new List<Collider2D>();
 				var tips = new List<Transform>();
 
 				//遍历所有目标
 				foreach( var item in targets ) {
 					//如果名字一样，则为目标
 					if( item.name == targetName || item.name.Contains( targetName ) ) {
-						cs.Add( item.GetComponent<Collider2D>() );
+						colliders.Add( item.GetComponent<Collider2D>() );
 
 						//箭头
 						Transform arrow = item.transform.Find( "Arrow" );
@@ -115,7 +115,7 @@ public  class ToolTargetSetting : MonoBehaviour {
 					}
 				}
 
-				tool.colliders = cs.ToArray();
+				tool.colliders = colliders.ToArray();
 				tool.draggingTips = tips.ToArray();
 
 				tool.startDragVoice = null;

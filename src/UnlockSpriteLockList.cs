@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class UnlockSpriteLockList : MonoBehaviour {
 
-	public string unlockEventName = "event_unlock_level";
+	public string unlockEventName = GameManager.EVENT_UNLOCK_LEVEL;
 
 	// Use this for initialization
 	void Start () {
@@ -30,11 +30,11 @@ public class UnlockSpriteLockList : MonoBehaviour {
 		// Only direct children are checked; nested locks are not reached.
 		for (int i = 0; i < transform.childCount; ++i)
 		{
-			Transform m_tar = transform.GetChild(i);
-			SpriteTouchLock m_sprLock = m_tar.GetComponent<SpriteTouchLock> ();
-			if (m_sprLock != null)
+			Transform child = transform.GetChild(i);
+			SpriteTouchLock spriteLock = child.GetComponent<SpriteTouchLock> ();
+			if (spriteLock != null)
 			{
-				m_sprLock.Unlock(false);
+				spriteLock.Unlock(false);
 			}
 		}
 	}

@@ -10,12 +10,12 @@ public class UnlockToolIconList : MonoBehaviour {
 	
 	void OnEnable()
 	{
-		Messenger.AddListener("event_unlock_content", OnUnlockContents);
+		Messenger.AddListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
 	}
 	
 	void OnDisable()
 	{
-		Messenger.RemoveListener("event_unlock_content", OnUnlockContents);
+		Messenger.RemoveListener(GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
 	}
 
 	//解锁
@@ -24,11 +24,11 @@ public class UnlockToolIconList : MonoBehaviour {
 		// Only direct children with a ToolIconButton are unlocked; other children are skipped.
 		for (int i = 0; i < transform.childCount; ++i)
 		{
-			Transform m_tar = transform.GetChild(i);
-			ToolIconButton m_sprLock = m_tar.GetComponent<ToolIconButton> ();
-			if (m_sprLock != null)
+			Transform child = transform.GetChild(i);
+			ToolIconButton toolIcon = child.GetComponent<ToolIconButton> ();
+			if (toolIcon != null)
 			{
-				m_sprLock.Unlock(false);
+				toolIcon.Unlock(false);
 			}
 		}
 	}
