@@ -37,7 +37,7 @@ namespace Level1
         /// every newly shown layer sits closer to the camera than the one before.
         /// </summary>
         int depth = -3;
-        string blood = "blood";
+        string bloodPrefix = "blood";
         int nerveNum;
         int pointIndex;
         int seamorNum;
@@ -306,8 +306,8 @@ namespace Level1
             isDone = false;
             // The last character of the parent's name picks the matching blood object, so nerve
             // parents must end in a single digit such as "nerve2" for blood2.
-            string num = currentTarget.parent.name.Substring(currentTarget.parent.name.Length - 1);
-            Transform blood = nerve.transform.GetChild(1).Find(this.blood + num).GetChild(0);
+            string nerveSuffix = currentTarget.parent.name.Substring(currentTarget.parent.name.Length - 1);
+            Transform blood = nerve.transform.GetChild(1).Find(bloodPrefix + nerveSuffix).GetChild(0);
             // The random delay of 1 to 2.7 seconds makes each bleed start at a different moment.
             blood.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).SetDelay(UnityEngine.Random.Range(1f, 2.7f));
 
@@ -459,8 +459,7 @@ namespace Level1
 
         public void OnTool10SeamerTHover(CollisionTriggerTool tool)
         {
-            Bone2D.Armature bone = tool.GetComponentInChildren<Bone2D.Armature>();
-            bone.PlayAnimation("2close");
+            tool.GetComponentInChildren<Bone2D.Armature>().PlayAnimation("2close");
             CommonToolLogicManager.Instance.HandleSpriteRenderColorChange(tool, Color.white,
               () =>
               {

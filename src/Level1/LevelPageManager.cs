@@ -35,12 +35,11 @@ namespace Level1
 
         protected override int GetLevelIndex()
         {
-            string Name = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Namespace;
-            Debug.Log("currentLevelName: " + Name);
+            string currentLevelName = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Namespace;
+            Debug.Log("currentLevelName: " + currentLevelName);
             // The level number is the last character of the namespace, so Level1 gives 1; only one
             // digit is read, so Level12 would give 2.
-            int i = int.Parse(Name.Substring(Name.Length - 1, 1));
-            return i;
+            return int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
         }
 
         protected override void OnLoadingRemoved()

@@ -18,7 +18,7 @@ namespace Level2
         public ParticleSystem Smoke;
         private Transform skullnewPos;
         private Transform suitmanline;
-        private RenderTexturePainter hairMaskPainer;
+        private RenderTexturePainter hairMaskPainter;
 
         private bool isChoosed;
 
@@ -35,7 +35,7 @@ namespace Level2
             // steps throw.
             skullnewPos = mainArmature.transform.Find("slots/skullnewPos");
             suitmanline = mainArmature.transform.Find("slots/face/suitmanline");
-            hairMaskPainer = mainArmature.transform
+            hairMaskPainter = mainArmature.transform
                 .Find("slots/hair/shaverTarget").GetComponent<RenderTexturePainter>();
         }
 
@@ -170,9 +170,9 @@ namespace Level2
         public void ShaverFinishEvent(ScribbleCleanTool tool)
         {
             // Canvas is cleared once shaving finishes so the painted hair mask resets.
-            hairMaskPainer.ClearCanvas();
+            hairMaskPainter.ClearCanvas();
             tool.drager.BackPosition();
-            ToolFinished(hairMaskPainer.transform, LevelPageManager.Instance, tool);
+            ToolFinished(hairMaskPainter.transform, LevelPageManager.Instance, tool);
         }
 
 
@@ -260,8 +260,8 @@ namespace Level2
             tool.SetDragEnable(false);
             // Offset from the tool's trigger point to the collider, used with SetRelative so the
             // trigger point lands on the target.
-            var triggerPos = ((Vector2) (tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position));
-            tool.transform.DOMove(triggerPos,0.3f)
+            var gotoPos = (Vector2) (tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position);
+            tool.transform.DOMove(gotoPos,0.3f)
                 .SetRelative().OnComplete(() =>
                 {
                     tool.transform.DOShakeRotation(1f,10,10,30).OnComplete(()=>

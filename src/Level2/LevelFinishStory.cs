@@ -52,15 +52,15 @@ namespace Level2
                         // The placeholder is created at runtime only, so it must be copied into
                         // the scene in the editor to persist.
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
-                        var g = new GameObject();
-                        g.transform.SetParent(transform);
-                        g.name = timeLineData.interaction;
-                        g.transform.localScale = Vector3.one;
-                        var c2D = g.AddComponent<CircleCollider2D>();
+                        var placeholder = new GameObject();
+                        placeholder.transform.SetParent(transform);
+                        placeholder.name = timeLineData.interaction;
+                        placeholder.transform.localScale = Vector3.one;
+                        var c2D = placeholder.AddComponent<CircleCollider2D>();
                         c2D.isTrigger = true;
-                        var newTouch = g.AddComponent<SpriteTouch>();
+                        var newTouch = placeholder.AddComponent<SpriteTouch>();
                         newTouch.layerMask = 1;
-                        go = g;
+                        go = placeholder;
                     }
 
                     // Add throws if two entries share an interaction name, so each name must be
@@ -194,13 +194,13 @@ namespace Level2
 
                             if (data.interaction != string.Empty)
                             {
-                                var touch = _interactionGo[data.interaction];
+                                var go = _interactionGo[data.interaction];
                                 // Activation check keeps the hand tip from showing again for an
                                 // already visible target.
-                                if (!touch.activeSelf)
+                                if (!go.activeSelf)
                                 {
-                                    touch.SetActive(true);
-                                    LevelPageManager.Instance.uiController.ShowHandClickTip(touch.transform.position);
+                                    go.SetActive(true);
+                                    LevelPageManager.Instance.uiController.ShowHandClickTip(go.transform.position);
                                 }
                             }
                         }, 0);

@@ -29,8 +29,7 @@ namespace Level2
             // single-digit levels parse correctly.
             var currentLevelName = MethodBase.GetCurrentMethod().DeclaringType.Namespace;
             Debug.Log("currentLevelName: " + currentLevelName);
-            var index = int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
-            return index;
+            return int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
         }
 
         protected override void OnLoadingRemoved()

@@ -68,16 +68,16 @@ namespace Level2
                         Debug.LogError("缺少交互对象: " + item.interaction);
                         Debug.LogError("已经创建好，编辑器状态下复制保存即可！ ");
 
-                        GameObject go_ = new GameObject();
-                        go_.transform.SetParent(transform);
-                        go_.name = item.interaction;
-                        go_.transform.localScale = Vector3.one;
-                        CircleCollider2D c = go_.AddComponent<CircleCollider2D>();
+                        GameObject placeholder = new GameObject();
+                        placeholder.transform.SetParent(transform);
+                        placeholder.name = item.interaction;
+                        placeholder.transform.localScale = Vector3.one;
+                        CircleCollider2D c = placeholder.AddComponent<CircleCollider2D>();
                         c.isTrigger = true;
-                        SpriteTouch touch = go_.AddComponent<SpriteTouch>();
+                        SpriteTouch touch = placeholder.AddComponent<SpriteTouch>();
                         touch.layerMask = 1;
-                        _interactionGo.Add(item.interaction, go_);
-                        go_.SetActive(false);
+                        _interactionGo.Add(item.interaction, placeholder);
+                        placeholder.SetActive(false);
                         touch.onClick.AddListener(delegate { OnInteraction(touch);});
                     }
                     else

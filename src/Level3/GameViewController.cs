@@ -19,11 +19,11 @@ namespace Level3{
         public LevelFinishStory finishStory;
         public CollisionTriggerTool scalpelTool;
         private Transform skullnewPos;
-        private RenderTexturePainter hairMaskPainer;
-        private int animIndex = 11;
+        private RenderTexturePainter hairMaskPainter;
+        private int brainAnimIndex = 11;
         private bool isChoosed;
         
-        private CollisionTriggerTool mTool;
+        private CollisionTriggerTool chainsawTool;
         
         /// <summary>
         /// Subscribes after StartStory, so an end event raised inside StartStory itself would not
@@ -47,7 +47,7 @@ namespace Level3{
             // Paths are fixed inside the armature; renaming those slots makes Find return null and
             // breaks every handler that targets skullnewPos.
             skullnewPos = mainArmature.transform.Find("slots/skull_new/skull_new");
-            hairMaskPainer = mainArmature.transform.Find("slots/hair1/shaverTarget").GetComponent<RenderTexturePainter>();
+            hairMaskPainter = mainArmature.transform.Find("slots/hair1/shaverTarget").GetComponent<RenderTexturePainter>();
         }
         private void Start()
         {
@@ -100,9 +100,9 @@ namespace Level3{
         public void ShaverFinishEvent(ScribbleCleanTool tool)
         {
             // Clears the painted hair mask before the tool returns and the step is reported done.
-            hairMaskPainer.ClearCanvas();
+            hairMaskPainter.ClearCanvas();
             tool.drager.BackPosition();
-            ToolFinished(hairMaskPainer.transform, LevelPageManager.Instance, tool);
+            ToolFinished(hairMaskPainter.transform, LevelPageManager.Instance, tool);
         }
         
         /// <summary>
@@ -115,8 +115,8 @@ namespace Level3{
             currentTarget.Find("HandUITip").gameObject.SetActive(false);
             tool.SetDragEnable(false);
             var arm = tool.GetComponentInChildren<Armature>();
-            // Local counter captured by the listener, separate from the field of the same name
-            // used by the brain taps.
+            // Local counter captured by the listener, separate from brainAnimIndex, used by the
+            // brain taps.
             var animIndex = 0;
             // Offset from the tool's trigger point to the target; used with SetRelative so the
             // trigger point lands on the target.
@@ -250,7 +250,7 @@ namespace Level3{
         public void OnTool5Chainsawlv3Hover(CollisionTriggerTool tool)
         {
             // Held so OnBrainTouchEvent can send this tool back and finish it after the last tap.
-            mTool = tool;
+            chainsawTool = tool;
             CommonToolLogicManager.Instance.HandleSlotColorChange(tool, Color.white, () =>
             {
                 ToolFinished(skullnewPos, LevelPageManager.Instance);
@@ -280,16 +280,16 @@ namespace Level3{
             touchTool.touchEnable = false;
             // Field starts at 11, so taps play indices 12 to 15 and the fourth tap ends the step;
             // the field is never reset, so extra taps after that go past 15 and never finish.
-            animIndex += 1;
-            mainArmature.PlayAnimationByIndex(animIndex, () =>
+            brainAnimIndex += 1;
+            mainArmature.PlayAnimationByIndex(brainAnimIndex, () =>
                 {
-                    if (animIndex == 15)
+                    if (brainAnimIndex == 15)
                     {
                         touchTool.touchEnable = false;
                         LevelPageManager.Instance.uiController.HideHandClickTip();
                         //finished
-                        mTool.drager.BackPosition();
-                        ToolFinished(skullnewPos, LevelPageManager.Instance, mTool);
+                        chainsawTool.drager.BackPosition();
+                        ToolFinished(skullnewPos, LevelPageManager.Instance, chainsawTool);
                     }
                     else
                     {

@@ -38,11 +38,10 @@ namespace Level3
             base.ReadData();
             // One entry per dialogue line, consumed in step with _datas; fewer entries than lines
             // would make _direction[0] throw.
-            var tmp = new[]
+            _direction = new[]
             {
                 SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right, SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right, SoundTimeLinePlayer.SoundDir.left, SoundTimeLinePlayer.SoundDir.right
-            };
-            _direction = tmp.ToList();
+            }.ToList();
         }
 
         /// <summary>
@@ -71,14 +70,14 @@ namespace Level3
         {
             // The first three characters of the path are dropped; the rest must match an animator
             // state name.
-            var name = data.filePath.Substring(3);
+            var stateName = data.filePath.Substring(3);
             // Count of lines taken so far, so 6 is the sixth line.
             var index = _totalDialogueCount - _datas.Count;
             if (index == 6)
             {
                 AudioManager.Instance.PlaySoundEffect("Sounds/LV1/swim",2f,1f);
             }
-            mainArmature.animator.CrossFade(name, 0.1f);
+            mainArmature.animator.CrossFade(stateName, 0.1f);
         }
 
         public override void Skip()

@@ -31,10 +31,9 @@ namespace Level3
         {
             // The level number is the last character of this namespace, so "Level3" gives 3; only
             // single-digit levels parse.
-            var name = MethodBase.GetCurrentMethod().DeclaringType.Namespace;
-            Debug.Log("currentLevelName: " + name);
-            var levelIndex = int.Parse(name.Substring(name.Length - 1, 1));
-            return levelIndex;
+            var currentLevelName = MethodBase.GetCurrentMethod().DeclaringType.Namespace;
+            Debug.Log("currentLevelName: " + currentLevelName);
+            return int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
         }
 
         protected override void OnLoadingRemoved()

@@ -158,26 +158,26 @@ namespace Level3
 
         void CheckRoleAnimation(SoundTimeLinePlayer.TimeLineData data)
         {
-            foreach (var item in _armatures)
+            foreach (var arm in _armatures)
             {
-                foreach (var str in item.anims)
+                foreach (var animName in arm.anims)
                 {
                     // The first-seen scale is cached so an armature hidden by zero scale can be
                     // restored later.
-                    if (!_armaturesScale.ContainsKey(item.name))
+                    if (!_armaturesScale.ContainsKey(arm.name))
                     {
-                        _armaturesScale.Add(item.name, item.transform.localScale);
+                        _armaturesScale.Add(arm.name, arm.transform.localScale);
                     }
 
-                    if (str == data.animation)
+                    if (animName == data.animation)
                     {
-                        item.gameObject.SetActive(true);
-                        item.transform.localScale = _armaturesScale[item.name];
-                        item.PlayAnimation(data.animation, () =>
+                        arm.gameObject.SetActive(true);
+                        arm.transform.localScale = _armaturesScale[arm.name];
+                        arm.PlayAnimation(data.animation, () =>
                         {
                             if (data.endAnimation != string.Empty)
                             {
-                                item.PlayAnimation(data.endAnimation);
+                                arm.PlayAnimation(data.endAnimation);
                             }
 
                             if (data.interaction != string.Empty)
@@ -194,7 +194,7 @@ namespace Level3
                     }
                     // Armatures not matching the current animation are hidden by zero scale rather
                     // than deactivated.
-                    item.transform.localScale = Vector3.zero;
+                    arm.transform.localScale = Vector3.zero;
                 }
 
             }

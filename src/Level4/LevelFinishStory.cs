@@ -103,7 +103,7 @@ namespace Level4
             var dir = _direction[0] != SoundTimeLinePlayer.SoundDir.left;
             _direction.RemoveAt(0);
             CheckRoleAnimation(data);
-            foreach (var one in data.soundEffects) AudioHelper.Instance.PlaySoundEffect(one.path, 1, one.delay);
+            foreach (var effect in data.soundEffects) AudioHelper.Instance.PlaySoundEffect(effect.path, 1, effect.delay);
 
             var time = 0f;
             if (data.filePath != string.Empty)

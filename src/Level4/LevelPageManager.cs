@@ -30,8 +30,7 @@ namespace Level4
         {
             var currentLevelName = MethodInfo.GetCurrentMethod().DeclaringType.Namespace;
             Debug.Log("currentLevelName: " + currentLevelName);
-            var result = int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
-            return result;
+            return int.Parse(currentLevelName.Substring(currentLevelName.Length - 1, 1));
         }
 
         protected override void OnLoadingRemoved()

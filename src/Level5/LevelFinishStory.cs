@@ -50,11 +50,11 @@ namespace Level5 {
                         newGO.transform.localScale = Vector3.one;
                         CircleCollider2D col = newGO.AddComponent<CircleCollider2D>();
                         col.isTrigger = true;
-                        SpriteTouch sprite = newGO.AddComponent<SpriteTouch>();
-                        sprite.layerMask = 1;
+                        SpriteTouch spriteTouch = newGO.AddComponent<SpriteTouch>();
+                        spriteTouch.layerMask = 1;
                         _interactionGo.Add(data.interaction, newGO);
                         newGO.SetActive(false);
-                        sprite.onClick.AddListener(() => { OnInteraction(sprite); });
+                        spriteTouch.onClick.AddListener(() => { OnInteraction(spriteTouch); });
                     }else {
                         _interactionGo.Add(data.interaction, go.gameObject);
                         // Hotspots stay hidden until the animation of their dialogue line

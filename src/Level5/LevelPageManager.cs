@@ -29,8 +29,7 @@ namespace Level5
             // 5. Only single-digit names work; "Level12" would give 2.
             string namespaceName = MethodBase.GetCurrentMethod().DeclaringType.Namespace;
             Debug.Log("currentLevelName: " + namespaceName);
-            var levelIndex = int.Parse(namespaceName.Substring(namespaceName.Length - 1, 1));
-            return levelIndex;
+            return int.Parse(namespaceName.Substring(namespaceName.Length - 1, 1));
         }
         protected override void OnLoadingRemoved()
         {

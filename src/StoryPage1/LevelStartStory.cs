@@ -182,13 +182,13 @@ namespace StoryPage1
         void CheckRoleAnimation(SoundTimeLinePlayer.TimeLineData data) {
             foreach (var arm in _armatures)
             {
-                foreach (var item in arm.anims)
+                foreach (var animName in arm.anims)
                 {
                     if (!_armaturesScale.ContainsKey(arm.name))
                     {
                         _armaturesScale.Add(arm.name, arm.transform.localScale);
                     }
-                    if (item == data.animation)
+                    if (animName == data.animation)
                     {
                         arm.gameObject.SetActive(true);
                         arm.transform.localScale = _armaturesScale[arm.name];
