@@ -137,8 +137,8 @@ public class SummaryDisplayUI : MonoBehaviour
             if (soundIndex >= 0)
             {
                 _nextText.text = string.Empty;
-                // Typing ends 0.2s before the clip's duration: with clipLength = 3 the text takes 2.8s and
-                // the next line starts after 3.8s.
+                // Typing ends 0.2s before the clip ends: with clipLength = 3 the text takes 2.8s
+                // and the next line starts after 3.8s.
                 _nextText.DOText(displayStrings[soundIndex], clipLength - 0.2f).SetEase(Ease.Linear);
             }
             // Never reset, so a second run continues after the last line shown.

@@ -337,8 +337,7 @@ namespace Level2
             // Disabling the collider means each spot counts once; four touches complete tools[8].
             curCollider.enabled = false;
             touchNum++;
-            // Uses >= so extra touches after completion don't re-trigger, but SetToolDone would
-            // still run again on any later touch.
+            // Uses >=, so each touch after the fourth runs SetToolDone again.
             if (touchNum >= 4)
             {
                 SetToolDone(tools[8].gameObject);
